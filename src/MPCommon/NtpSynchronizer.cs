@@ -68,6 +68,7 @@ namespace MPCommon
             while (!stop)
             {
                 GetServerAddress();
+                if (stop) { break; }
                 request = NtpRequest.Create(serverAddress, NtpResponseReceived);
                 // Reset before sending so a Set from the previous round cannot end this wait
                 // immediately.

@@ -56,6 +56,9 @@ namespace Assets.Scripts.UI
 		void Start()
 		{
 			pager = this.gameObject.GetComponent<HorizontalScrollSnap>();
+			pager.OnSelectionChangeStartEvent.AddListener(OnPageChangeStart);
+			pager.OnSelectionPageChangedEvent.AddListener(OnPageChanged);
+			pager.OnSelectionChangeEndEvent.AddListener(OnPageChangeEnd);
 			placeholderGameObject = GameObject.Instantiate (placeholderPrefab);
 		}
 			

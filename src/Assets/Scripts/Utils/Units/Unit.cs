@@ -1,0 +1,41 @@
+namespace Assets.Scripts.Utils.Units
+{
+    public enum Unit
+    {
+        None,
+        One,
+        Percent,
+        Nanosecond,
+        Microsecond,
+        Millisecond,
+        Second,
+        Minute,
+        Hour,
+        Day,
+        Millimeter,
+        Centimeter,
+        Meter,
+        Kilometer,
+        Inch,
+        Feet,
+        Mile,
+        Kilogram,
+        Pound,
+        Watt,
+        Kilowatt,
+        Joule,
+        Kilojoule,
+        Megajoule,
+        MetersPerSecond,
+        KilometersPerHour,
+        MilesPerHour,
+        BeatsPerMinute,
+        RevolutionsPerMinute,
+        Fahrenheit,
+        Celcius,
+        Byte,
+        Kilobyte,
+        Megabyte,
+        Gigabyte
+    }
+}

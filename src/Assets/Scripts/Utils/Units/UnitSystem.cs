@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Utils.Units
+{
+    public enum UnitSystem
+    {
+        Metric,
+        English
+    }
+}

@@ -1,0 +1,10 @@
+namespace MPCommon.Messages
+{
+    public enum RiderStatus : byte
+    {
+        Prepared,
+        Running,
+        Paused,
+        Disconnected
+    }
+}

@@ -1,0 +1,33 @@
+using System.Globalization;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The map of the route. The picture (profile and rider marks) is the renderer's; this keeps what it
+/// shows: the main rider's distance along the route.
+/// </summary>
+public class MapController : MonoBehaviour
+{
+    /// <summary>Optional (scene-set): the main rider's distance and the route length.</summary>
+    public Text distanceText;
+
+    private RouteTrainingController controller;
+
+    public bool IsActive { get { return gameObject.activeSelf; } }
+
+    public void Initialize(RouteTrainingController controller) {
+        this.controller = controller;
+    }
+
+    public void SetActive(bool active) {
+        gameObject.SetActive(active);
+    }
+
+    private void Update() {
+        if (distanceText == null || controller == null || controller.Route == null)
+            return;
+        float distance = controller.MainRider != null ? controller.MainRider.RouteDistance : 0f;
+        distanceText.text = string.Format(CultureInfo.InvariantCulture, "{0:0.00} / {1:0.00} km",
+            distance / 1000f, controller.Route.Length / 1000f);
+    }
+}

@@ -1,0 +1,6 @@
+public enum PedalingChangeType
+{
+    AutoPause,
+    AutoResume,
+    AutoStop
+}

@@ -1,0 +1,7 @@
+public enum SampleType
+{
+    Power,
+    Cadence,
+    Speed,
+    HeartRate
+}

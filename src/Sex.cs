@@ -1,0 +1,5 @@
+public enum Sex
+{
+    Male = 0,
+    Female
+}

@@ -1,0 +1,100 @@
+// Stand-in for the Unity engine (UnityEngine): coroutines and what they wait on (Coroutine, WaitForSeconds, AsyncOperation), AssetBundle and Resources.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// A started coroutine; yielding it waits until it ends. Nested IEnumerators run inline.
+    /// </summary>
+    public sealed class Coroutine
+    {
+        internal readonly MonoBehaviour owner;
+        internal string invoke;
+        internal bool done;
+        private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        private object wait;
+        private float until;
+
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            this.owner = owner;
+            stack.Push(routine);
+        }
+
+        /// <summary>
+        /// Once a frame; stops for a destroyed or inactive owner (InvokeRepeating only for a destroyed one).
+        /// </summary>
+        internal void Step()
+        {
+            if (done)
+                return;
+            if (!owner || invoke == null && !owner.gameObject.activeInHierarchy)
+                done = true;
+            else
+                Run();
+        }
+
+        internal void Run()
+        {
+            if (wait is WaitForSeconds ? Time.time < until : wait is AsyncOperation a ? !a.isDone : wait is Coroutine c && !c.done)
+                return;
+            try
+            {
+                while (stack.Count > 0)
+                {
+                    var e = stack.Peek();
+                    if (!e.MoveNext())
+                        stack.Pop();
+                    else if (e.Current is IEnumerator nested)
+                        stack.Push(nested);
+                    else
+                    {
+                        wait = e.Current;
+                        if (wait is WaitForSeconds w)
+                            until = Time.time + w.seconds;
+                        return;
+                    }
+                }
+            }
+            catch (Exception x)
+            {
+                Console.Error.WriteLine(x);
+            }
+            done = true;
+        }
+    }
+
+    public sealed class WaitForSeconds
+    {
+        internal readonly float seconds;
+
+        public WaitForSeconds(float seconds)
+        {
+            this.seconds = seconds;
+        }
+    }
+
+    public class AsyncOperation
+    {
+        internal int doneFrame;
+
+        public bool isDone => Player.frame >= doneFrame;
+    }
+
+    public class AssetBundle : Object
+    {
+        public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new AssetBundle() : null;
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+        }
+    }
+
+    public static class Resources
+    {
+        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
+    }
+}

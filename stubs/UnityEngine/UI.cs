@@ -1,0 +1,49 @@
+// Stand-in for the Unity engine's UI (UnityEngine.UI, and Canvas, RectOffset): components holding what the code sets.
+using System;
+
+namespace UnityEngine
+{
+    public class Canvas : Behaviour
+    {
+    }
+
+    [Serializable]
+    public class RectOffset
+    {
+        public int left, right, top, bottom;
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : MonoBehaviour
+    {
+        public Color color = new Color(1, 1, 1);
+    }
+
+    public class Text : Graphic
+    {
+        public string text;
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite;
+    }
+
+    public class RawImage : Graphic
+    {
+        public Texture texture;
+    }
+
+    public class VerticalLayoutGroup : MonoBehaviour
+    {
+        public float spacing;
+        public RectOffset padding = new RectOffset();
+    }
+
+    public class GridLayoutGroup : MonoBehaviour
+    {
+        public Vector2 cellSize;
+    }
+}

@@ -1,0 +1,182 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Rides run from the start: the host's lines in, the game's lines and the screen out.
+    /// </summary>
+    public class RideTests
+    {
+        private static readonly string ActivityPath = Path.Combine(Path.GetTempPath(), "ride-test-42.json");
+        private static readonly string AddRider = "add_rider {\"ID\":42,\"name\":\"Ann\",\"sex\":1,\"weight\":60,\"bikeWeight\":8,\"ftp\":200,"
+            + "\"country\":\"NL\",\"mainTrainingFilePath\":\"" + ActivityPath + "\"}";
+        private const string Power = "rider_data {\"ID\":42,\"power\":250,\"cadence\":90,\"heartRate\":-1}";
+        private const string Idle = "rider_data {\"ID\":42,\"power\":0,\"cadence\":0,\"heartRate\":-1}";
+
+        private static SceneHost Ride(string settings = "{}", string route = "}")
+        {
+            File.Delete(ActivityPath);
+            var host = new SceneHost();
+            host.Send("set_settings " + settings, SceneHost.Route + route, AddRider, "start_ride", Power);
+            return host;
+        }
+
+        [Fact]
+        public void RideSendsTheSlopeWhileRunningAndPowerWhilePausedThenPausesAtTheFinish()
+        {
+            using var host = Ride();
+            host.Frames(12, 0.1f, true);
+            var rider = host.Controller.MainRider;
+            Assert.True(rider.RouteDistance > 0);
+            Assert.Contains("set_slope {\"ID\":42,\"slope\":4}", host.Lines("set_slope"));
+
+            host.Send("set_reality_level {\"value\":50}", Power);
+            host.Frames(12, 0.1f, true);
+            Assert.Contains("set_slope {\"ID\":42,\"slope\":2}", host.Lines("set_slope"));
+
+            host.Send("pause_ride");
+            float distance = rider.RouteDistance;
+            host.Frames(12, 0.1f, true);
+            Assert.Equal(distance, rider.RouteDistance);
+            Assert.Contains("set_power {\"ID\":42,\"power\":100}", host.Lines("set_power"));
+
+            host.Send("resume_ride", Power);
+            rider.RouteDistance = 999.9f;
+            host.Frames(5);
+            Assert.True(rider.IsAtFinish && host.Controller.Training.IsPaused);
+            Assert.False(File.Exists(ActivityPath));
+        }
+
+        [Fact]
+        public void RaceFinishWritesTheActivity()
+        {
+            using var host = Ride(route: ",\"race\":true}");
+            host.Controller.MainRider.RouteDistance = 999.9f;
+            host.Send(Power);
+            host.Frames(5);
+            Assert.True(host.Controller.Training.IsFinished);
+            var activity = JsonUtility.FromJson<Activity>(File.ReadAllText(ActivityPath));
+            Assert.Equal(7, activity.routeId);
+            Assert.True(activity.race);
+            Assert.Equal(42, activity.userId);
+        }
+
+        [Theory]
+        [InlineData("{\"autoPause\":true}", false, true)]
+        [InlineData("{\"autoPause\":false}", false, false)]
+        [InlineData("{\"autoPause\":true}", true, false)]
+        public void AutoPauseAndResumeFollowTheSettingOffRaceMode(string settings, bool race, bool pauses)
+        {
+            using var host = Ride(settings, race ? ",\"race\":true}" : "}");
+            host.Send(Idle);
+            host.Frames(40, 0.1f);
+            Assert.Equal(pauses, host.Controller.Training.IsPaused);
+            host.Send(Power);
+            host.Frames(2);
+            Assert.True(host.Controller.Training.IsRunning);
+        }
+
+        [Fact]
+        public void AutoStopFinishesTheRide()
+        {
+            using var host = Ride("{\"autoPause\":true}");
+            host.Send(Idle);
+            host.Frames(61, 10f);
+            Assert.True(host.Controller.AutoStopped);
+            Assert.True(host.Controller.Training.IsFinished);
+            Assert.True(File.Exists(ActivityPath));
+        }
+
+        [Fact]
+        public void RestartRemoveDeleteCloseAndQuit()
+        {
+            using var host = Ride();
+            host.Frames(30);
+            float distance = host.Controller.MainRider.RouteDistance;
+            host.Send("restart_training");
+            Assert.True(host.Controller.MainRider.RouteDistance < distance / 2);
+            Assert.True(host.Controller.Training.IsRunning);
+
+            host.Send("finish_ride");
+            Assert.True(File.Exists(ActivityPath));
+            host.Send("delete_activities");
+            Assert.False(File.Exists(ActivityPath));
+
+            host.Send("remove_rider {\"ID\":42}");
+            Assert.Null(host.Controller.MainRider);
+
+            host.Send("close_route");
+            Assert.False(host.Controller.Initialized);
+            Assert.Null(host.Controller.Route);
+            host.Send(SceneHost.Route + "}", AddRider);
+            Assert.True(host.Controller.Initialized);
+            Assert.NotNull(host.Controller.MainRider);
+
+            host.Send("quit");
+            Assert.True(ThreadPoolRun(Player.Run));
+        }
+
+        [Fact]
+        public void VirtualRidersRideAtTheirPowerBesideTheMainRider()
+        {
+            using var host = Ride();
+            host.Send("add_virtual_rider {\"name\":\"Bot\",\"sex\":0,\"weight\":70,\"bikeWeight\":8,\"power\":300}");
+            host.Frames(30);
+            var bot = host.Controller.VirtualRiders.Values.Single();
+            Assert.Equal("Bot", bot.Name);
+            Assert.True(bot.RouteDistance > 0);
+            Assert.Equal(300, bot.GetCurrentValue(SampleType.Power, out _));
+            Assert.NotEqual(host.Controller.MainRider.Color, bot.Color);
+
+            host.Send("remove_virtual_rider {\"ID\":" + bot.ID + "}");
+            Assert.Empty(host.Controller.VirtualRiders);
+        }
+
+        [Fact]
+        public void StatisticsPageShowsTheMainRidersValuesInTheUnitSystem()
+        {
+            using var host = Ride("{\"unitSystem\":1}");
+            host.Frames(20);
+            var pager = host.Scene.pagerController;
+            Assert.Equal(2, pager.PageCount);
+            Assert.True(host.Controller.IsMapActive);
+
+            pager.GoToPage((int)Assets.Scripts.UI.TrainingPagerController.Page.Statistics);
+            host.Frames(2);
+            Assert.True(host.Controller.IsStatisticsActive);
+            var view = pager.GetStatisticsPageGameObject().GetComponent<StatisticsScript>().view;
+            Assert.Equal("mi/h", view.SpeedUnits.text);
+            Assert.Equal("250", view.MaxPower.text);
+            Assert.Equal("90", view.MaxCadence.text);
+            Assert.Equal("N/A", view.AvgHeartRate.text);
+            Assert.Contains("ft", host.Screen());
+
+            pager.GoToPage((int)Assets.Scripts.UI.TrainingPagerController.Page.Map);
+            host.Frames(2);
+            Assert.False(host.Controller.IsStatisticsActive);
+        }
+
+        [Fact]
+        public void RidersKeepMovingAndTheSlopeKeepsGoingInTheBackground()
+        {
+            using var host = Ride();
+            host.Frames(2);
+            float distance = host.Controller.MainRider.RouteDistance;
+            int slopes = host.Lines("set_slope").Length;
+            Player.Pause(true);
+            Thread.Sleep(2500);
+            Player.Pause(false);
+            Assert.True(host.Controller.MainRider.RouteDistance > distance);
+            Assert.True(host.Lines("set_slope").Length > slopes);
+        }
+
+        internal static bool ThreadPoolRun(System.Action run)
+        {
+            return System.Threading.Tasks.Task.Run(run).Wait(3000);
+        }
+    }
+}
