@@ -10,7 +10,8 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        Scene.Build();
+        // --port N: the host app's port, so that two games can run beside each other
+        Scene.Build(args.Length > 1 && args[0] == "--port" ? int.Parse(args[1]) : 5151);
         new Thread(ReadKeys) { IsBackground = true }.Start();
         Player.Run();
         Player.PrintScreen(Console.Out);

@@ -4,16 +4,19 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The map of the route. The picture (profile and rider marks) is the renderer's; this keeps what it
-/// shows: the main rider's distance along the route.
+/// shows: the main rider's distance along the route, and the map type and zoom of the settings.
 /// </summary>
 public class MapController : MonoBehaviour
 {
-    /// <summary>Optional (scene-set): the main rider's distance and the route length.</summary>
+    /// <summary>Optional (scene-set): the main rider's distance, the route length, the map type and zoom.</summary>
     public Text distanceText;
 
     private RouteTrainingController controller;
 
     public bool IsActive { get { return gameObject.activeSelf; } }
+
+    /// <summary>True while the map page is shown in the secondary view.</summary>
+    public bool SecondaryViewMode { get; set; }
 
     public void Initialize(RouteTrainingController controller) {
         this.controller = controller;
@@ -27,7 +30,8 @@ public class MapController : MonoBehaviour
         if (distanceText == null || controller == null || controller.Route == null)
             return;
         float distance = controller.MainRider != null ? controller.MainRider.RouteDistance : 0f;
-        distanceText.text = string.Format(CultureInfo.InvariantCulture, "{0:0.00} / {1:0.00} km",
-            distance / 1000f, controller.Route.Length / 1000f);
+        Settings settings = controller.settingsController.Settings;
+        distanceText.text = string.Format(CultureInfo.InvariantCulture, "{0:0.00} / {1:0.00} km, type {2}, zoom {3}",
+            distance / 1000f, controller.Route.Length / 1000f, settings.mapType, settings.mapZoom);
     }
 }

@@ -12,6 +12,11 @@ public class Settings
     public bool videoSmooth;
     public int graphicsQualityLevel;
     public int unitSystem;
+    public int mapType;
+    /// <summary>The map's zoom level, from SettingsController.MinMapZoom (the whole route) to MaxMapZoom.</summary>
+    public int mapZoom = SettingsController.MinMapZoom;
+    public string screenshotsDir;
+    public bool secondaryView;
 
     public CameraDistance CameraDistance { get { return (CameraDistance)cameraDistance; } }
 

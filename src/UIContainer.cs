@@ -9,6 +9,9 @@ public class UIContainer : MonoBehaviour
 {
     public RouteTrainingController trainingController;
     public FlashMessage flashMessage;
+    public SecondaryViewScript secondaryViewScript;
+    public ResultsWrapperScript resultsWrapper;
+    public SplitsWrapperScript splitsWrapper;
 
     public GameObject loadingPanel;
     public Text loadingInfoText;
@@ -34,6 +37,16 @@ public class UIContainer : MonoBehaviour
         // The loading info shows only while the route loads; its last step comes after Initialize.
         if (loadingPanel.activeSelf && !trainingController.Initializing)
             loadingPanel.SetActive(false);
+
+        // At the finish the results show: the dialog of the ride's kind builds them once.
+        var rider = trainingController.MainRider;
+        if (trainingController.Initialized && rider != null && rider.IsAtFinish) {
+            resultsWrapper.gameObject.SetActive(true);
+            if (trainingController.OnlineRace)
+                resultsWrapper.GetComponent<OnlineRaceResultsDialogScript>().AddResults(rider, trainingController.OnlineRaceFinishTime);
+            else
+                resultsWrapper.GetComponent<RouteResultsDialogScript>().AddResults(rider, trainingController.Training.TotalTime);
+        }
     }
 
     /// <summary>
@@ -48,6 +61,9 @@ public class UIContainer : MonoBehaviour
     /// </summary>
     public void Initialize() {
         loadingPanel.SetActive(false);
+        // the counterpart of its Disable: the view shows again and the script runs
+        secondaryViewScript.secondaryView.gameObject.SetActive(true);
+        secondaryViewScript.enabled = true;
     }
 
     /// <summary>
@@ -56,5 +72,9 @@ public class UIContainer : MonoBehaviour
     public void Destroy() {
         errorDialog.SetActive(false);
         loadingPanel.SetActive(false);
+        secondaryViewScript.Disable();
+        resultsWrapper.Destroy();
+        resultsWrapper.gameObject.SetActive(false);
+        splitsWrapper.Destroy();
     }
 }

@@ -18,4 +18,10 @@ public static class VTColor
         new Color(0.10f, 0.75f, 0.80f),
         new Color(0.92f, 0.35f, 0.65f)
     };
+
+    /// <summary>
+    /// The alpha of list rows' backgrounds, light and dark rows alternating.
+    /// </summary>
+    public const float LightItemOpacity = 0.1f;
+    public const float DarkItemOpacity = 0.2f;
 }

@@ -39,7 +39,7 @@ namespace Tests
             client = accept.Result;
             writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
             var reader = new StreamReader(client.GetStream());
-            new Thread(() => { try { string l; while ((l = reader.ReadLine()) != null) Received.Enqueue(l); } catch (IOException) { } }) { IsBackground = true }.Start();
+            new Thread(() => { try { string l; while ((l = reader.ReadLine()) != null) Received.Enqueue(l); } catch (Exception e) when (e is IOException || e is ObjectDisposedException) { } }) { IsBackground = true }.Start();
         }
 
         public RouteTrainingController Controller => Scene.trainingController;

@@ -4,7 +4,10 @@ namespace MPCommon
 {
     public static class UtcTimeSource
     {
-        private const string NtpServer = "time.google.com";
+        /// <summary>
+        /// The name or address of the NTP server StartSynchronize asks.
+        /// </summary>
+        public static string NtpServer { get; set; } = "time.google.com";
 
         private static NtpSynchronizer ntpSynchronizer;
 

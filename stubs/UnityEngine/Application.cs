@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Application, SystemInfo, Screen, Time and the inspector attributes.
+// Stand-in for the Unity engine (UnityEngine): Application, SystemInfo, Screen, ScreenCapture, Time and the inspector attributes.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -30,6 +30,15 @@ namespace UnityEngine
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
         public static float dpi { get; set; } = 96;
+    }
+
+    public static class ScreenCapture
+    {
+        /// <summary>
+        /// Nothing is drawn: writes a blank 1x1 PNG.
+        /// </summary>
+        public static void CaptureScreenshot(string filename) => File.WriteAllBytes(filename,
+            Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR4nGNgAAAAAgABSK+kcQAAAABJRU5ErkJggg=="));
     }
 
     public static class Time

@@ -1,4 +1,5 @@
 using Assets.Scripts.Messaging.Data;
+using Assets.Scripts.Network;
 using Assets.Scripts.Utils;
 using System;
 using System.Collections.Concurrent;
@@ -20,6 +21,8 @@ namespace Assets.Scripts.Messaging
         public int port = 5151;
         public RouteTrainingController trainingController;
         public SettingsController settingsController;
+        public NetworkController networkController;
+        public OnlineRaceNetworkController onlineRaceNetworkController;
 
         private TcpClient client;
         private StreamWriter writer;
@@ -80,7 +83,7 @@ namespace Assets.Scripts.Messaging
                     settingsController.Settings = JsonUtility.FromJson<Settings>(json);
                     break;
                 case "set_route":
-                    StartCoroutine(trainingController.Initialize(JsonUtility.FromJson<SetRouteData>(json)));
+                    SetRoute(JsonUtility.FromJson<SetRouteData>(json));
                     break;
                 case "set_splits":
                     trainingController.SetSplits(JsonUtility.FromJson<SplitsData>(json).splits);
@@ -118,6 +121,9 @@ namespace Assets.Scripts.Messaging
                 case "remove_virtual_rider":
                     trainingController.RemoveVirtualRider(JsonUtility.FromJson<RiderIdData>(json).ID);
                     break;
+                case "set_online":
+                    SetOnline(JsonUtility.FromJson<SetOnlineData>(json));
+                    break;
                 case "delete_activities":
                     trainingController.DeleteActivities();
                     break;
@@ -130,6 +136,38 @@ namespace Assets.Scripts.Messaging
                 default:
                     logger.Error("Unknown message {0}", name);
                     break;
+            }
+        }
+
+        /// <summary>
+        /// The network controller of the route: the online race's when it is one.
+        /// </summary>
+        public NetworkController NetworkController
+        {
+            get { return onlineRaceNetworkController.enabled ? onlineRaceNetworkController : networkController; }
+        }
+
+        /// <summary>
+        /// Enables the route's network controller; the other one, updated no more, ends its connection.
+        /// </summary>
+        private void SetRoute(SetRouteData data)
+        {
+            bool onlineRace = data.onlineRaceId != 0;
+            onlineRaceNetworkController.enabled = onlineRace;
+            networkController.enabled = !onlineRace;
+            (onlineRace ? networkController : onlineRaceNetworkController).EndClient();
+            StartCoroutine(trainingController.Initialize(data));
+        }
+
+        /// <summary>
+        /// Both controllers take the server, as set_online may come before the route.
+        /// </summary>
+        private void SetOnline(SetOnlineData data)
+        {
+            foreach (INetworkProvider provider in new INetworkProvider[] { networkController, onlineRaceNetworkController })
+            {
+                provider.IpAddress = data.ipAddress;
+                provider.ClientAppId = data.clientAppId;
             }
         }
 

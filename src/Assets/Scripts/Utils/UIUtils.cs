@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 
 namespace Assets.Scripts.Utils
@@ -17,6 +19,15 @@ namespace Assets.Scripts.Utils
                     return false;
                 return Mathf.Min(Screen.width, Screen.height) / Screen.dpi < PhoneMaxShorterSide;
             }
+        }
+
+        /// <summary>
+        /// Saves a screenshot into the folder (created if missing), named with the date and time.
+        /// </summary>
+        public static void SaveScreenshot(string dir)
+        {
+            Directory.CreateDirectory(dir);
+            ScreenCapture.CaptureScreenshot(Path.Combine(dir, "Screenshot_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".png"));
         }
     }
 }
