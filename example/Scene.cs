@@ -1,6 +1,7 @@
 using System;
 using Assets.Scripts.Messaging;
 using Assets.Scripts.UI;
+using Assets.Scripts.Utils;
 using Assets.VideoInterpolator.Scripts;
 using UnityEngine;
 using UnityEngine.UI;
@@ -24,6 +25,7 @@ public partial class Scene
     public static Scene Build(int port = 5151)
     {
         var scene = new Scene();
+        Add<LoggerConfigurator>("Logger");
         var prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
 

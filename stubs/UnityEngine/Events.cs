@@ -9,8 +9,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => calls += call;
 
-        public void RemoveListener(UnityAction call) => calls -= call;
-
         public void Invoke() => calls?.Invoke();
     }
 }

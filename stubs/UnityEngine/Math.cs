@@ -61,9 +61,6 @@ namespace UnityEngine
 
         public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
-        public static Quaternion LookRotation(Vector3 forward) =>
-            Euler(-MathF.Asin(forward.y / Vector3.Distance(forward, Vector3.zero)) / Deg2Rad, MathF.Atan2(forward.x, forward.z) / Deg2Rad, 0);
-
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
         {
             t = Mathf.Clamp01(t);
@@ -118,7 +115,5 @@ namespace UnityEngine
         public static float Min(float a, float b) => a < b ? a : b;
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => Clamp(value, 0, 1);
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0;
-    }
+        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);    }
 }

@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public Quaternion rotation { get; set; } = Quaternion.identity;
 
-        public Quaternion localRotation { get => rotation; set => rotation = value; }
-
         public Vector3 localScale { get; set; } = new Vector3(1, 1, 1);
 
         public Transform parent { get => p; set => SetParent(value); }
