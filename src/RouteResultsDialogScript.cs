@@ -9,7 +9,7 @@ public class RouteResultsDialogScript : BaseResultsDialogScript
 {
     protected override void Start()
     {
-        allResults = trainingController.Records.ToList();
+        allResults = trainingController.Records?.ToList();
 
         base.Start();
     }
@@ -17,7 +17,7 @@ public class RouteResultsDialogScript : BaseResultsDialogScript
     public override void AddResults(RealRider rider, double userFinishTime)
     {
         if (allResults == null)
-            allResults = trainingController.Records.ToList();
+            allResults = trainingController.Records?.ToList();
 
         double bestTime;
         if (!ShouldInitializeResults(userFinishTime, out bestTime))

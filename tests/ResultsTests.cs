@@ -43,12 +43,14 @@ namespace Tests
         [InlineData(false, 100, "1.Ann 2.R100+ 3.R200+ 4.R300+ 5.R400+", "1.Ann")]
         [InlineData(true, 100, "1.Ann 2.R100+ 3.R200+", "1.Ann")]
         [InlineData(false, 0, "1.R0 2.R0+ 3.R0+ 4.R0+ 5.R0+", "7+Ann+")]
+        [InlineData(false, -1, "1.Ann", "1.Ann")]
         public void RouteResultsListTheRecordsWithTheRiderAfterTheirDelay(bool phone, int step, string rows, string you)
         {
             Screen.dpi = phone ? 600 : 96;
             try
             {
-                var records = Splits(step, 2 * step, 3 * step, 4 * step, 5 * step, 6 * step);
+                // step -1: a route without records
+                var records = step < 0 ? "set_settings {}" : Splits(step, 2 * step, 3 * step, 4 * step, 5 * step, 6 * step);
                 using var host = Ride("}", records);
                 host.Controller.MainRider.RouteDistance = 1000;
                 var dialog = host.Scene.resultsWrapper.GetComponent<RouteResultsDialogScript>();
