@@ -10,7 +10,6 @@ namespace Tests
     /// </summary>
     public class ControlsTests
     {
-        private const string AddRider = "add_rider {\"ID\":42,\"name\":\"Ann\",\"sex\":1,\"weight\":60,\"bikeWeight\":8,\"ftp\":200}";
 
         private static void Press(SceneHost host, params KeyCode[] keys)
         {
@@ -21,7 +20,7 @@ namespace Tests
         private static SceneHost Ride(string settings = "{}", string route = "}")
         {
             var host = new SceneHost();
-            host.Send("set_settings " + settings, SceneHost.Route + route, AddRider, "start_ride");
+            host.Send("set_settings " + settings, SceneHost.Route + route, SceneHost.AddRider, "start_ride");
             return host;
         }
 
@@ -30,7 +29,7 @@ namespace Tests
         {
             using var host = new SceneHost();
             Press(host, KeyCode.M);
-            host.Send(SceneHost.Route + "}", AddRider, "start_ride");
+            host.Send(SceneHost.Route + "}", SceneHost.AddRider, "start_ride");
             Assert.Equal(0, host.Scene.settingsController.Settings.mapType);
 
             Press(host, KeyCode.D, KeyCode.A);

@@ -14,8 +14,6 @@ namespace Tests
     /// </summary>
     public class ResultsTests
     {
-        private const string AddRider = "add_rider {\"ID\":42,\"name\":\"Ann\",\"sex\":1,\"weight\":60,\"bikeWeight\":8,\"ftp\":200}";
-        private const string Power = "rider_data {\"ID\":42,\"power\":250,\"cadence\":90,\"heartRate\":-1}";
 
         // Records named by their times (s), at 500 m and 1000 m.
         private static string Splits(params int[] times)
@@ -24,10 +22,10 @@ namespace Tests
             return $"set_splits {{\"splits\":[{{\"distance\":500,\"results\":[{results}]}},{{\"distance\":1000,\"results\":[{results}]}}]}}";
         }
 
-        private static SceneHost Ride(string route, string splits, SceneHost host = null, string rider = AddRider)
+        private static SceneHost Ride(string route, string splits, SceneHost host = null, string rider = SceneHost.AddRider)
         {
             host ??= new SceneHost();
-            host.Send("set_settings {}", SceneHost.Route + route, splits, rider, "start_ride", Power);
+            host.Send("set_settings {}", SceneHost.Route + route, splits, rider, "start_ride", SceneHost.Power);
             return host;
         }
 
@@ -62,7 +60,7 @@ namespace Tests
 
                 host.Send("close_route");
                 Assert.False(dialog.gameObject.activeSelf);
-                Ride("}", records, host, AddRider.Replace("Ann", "Bob")).Controller.MainRider.RouteDistance = 1000;
+                Ride("}", records, host, SceneHost.AddRider.Replace("Ann", "Bob")).Controller.MainRider.RouteDistance = 1000;
                 host.Frames(3);
                 Assert.Equal(you.Replace("Ann", "Bob"), Row(dialog.result));
             }

@@ -14,14 +14,13 @@ namespace Tests
         private static readonly string ActivityPath = Path.Combine(Path.GetTempPath(), "ride-test-42.json");
         private static readonly string AddRider = "add_rider {\"ID\":42,\"name\":\"Ann\",\"sex\":1,\"weight\":60,\"bikeWeight\":8,\"ftp\":200,"
             + "\"country\":\"NL\",\"mainTrainingFilePath\":\"" + ActivityPath + "\"}";
-        private const string Power = "rider_data {\"ID\":42,\"power\":250,\"cadence\":90,\"heartRate\":-1}";
         private const string Idle = "rider_data {\"ID\":42,\"power\":0,\"cadence\":0,\"heartRate\":-1}";
 
         private static SceneHost Ride(string settings = "{}", string route = "}")
         {
             File.Delete(ActivityPath);
             var host = new SceneHost();
-            host.Send("set_settings " + settings, SceneHost.Route + route, AddRider, "start_ride", Power);
+            host.Send("set_settings " + settings, SceneHost.Route + route, AddRider, "start_ride", SceneHost.Power);
             return host;
         }
 
@@ -34,7 +33,7 @@ namespace Tests
             Assert.True(rider.RouteDistance > 0);
             Assert.Contains("set_slope {\"ID\":42,\"slope\":4}", host.Lines("set_slope"));
 
-            host.Send("set_reality_level {\"value\":50}", Power);
+            host.Send("set_reality_level {\"value\":50}", SceneHost.Power);
             host.Frames(12, 0.1f, true);
             Assert.Contains("set_slope {\"ID\":42,\"slope\":2}", host.Lines("set_slope"));
 
@@ -44,7 +43,7 @@ namespace Tests
             Assert.Equal(distance, rider.RouteDistance);
             Assert.Contains("set_power {\"ID\":42,\"power\":100}", host.Lines("set_power"));
 
-            host.Send("resume_ride", Power);
+            host.Send("resume_ride", SceneHost.Power);
             rider.RouteDistance = 999.9f;
             host.Frames(5);
             Assert.True(rider.IsAtFinish && host.Controller.Training.IsPaused);
@@ -56,7 +55,7 @@ namespace Tests
         {
             using var host = Ride(route: ",\"race\":true}");
             host.Controller.MainRider.RouteDistance = 999.9f;
-            host.Send(Power);
+            host.Send(SceneHost.Power);
             host.Frames(5);
             Assert.True(host.Controller.Training.IsFinished);
             var activity = JsonUtility.FromJson<Activity>(File.ReadAllText(ActivityPath));
@@ -75,7 +74,7 @@ namespace Tests
             host.Send(Idle);
             host.Frames(40, 0.1f);
             Assert.Equal(pauses, host.Controller.Training.IsPaused);
-            host.Send(Power);
+            host.Send(SceneHost.Power);
             host.Frames(2);
             Assert.True(host.Controller.Training.IsRunning);
         }

@@ -20,6 +20,8 @@ namespace Tests
     {
         public const string Route = "set_route {\"routeId\":7,\"title\":\"Hill\",\"points\":[{\"distance\":0,\"altitude\":100},"
             + "{\"distance\":500,\"altitude\":120},{\"distance\":1000,\"altitude\":110}]";
+        public const string AddRider = "add_rider {\"ID\":42,\"name\":\"Ann\",\"sex\":1,\"weight\":60,\"bikeWeight\":8,\"ftp\":200}";
+        public const string Power = "rider_data {\"ID\":42,\"power\":250,\"cadence\":90,\"heartRate\":-1}";
 
         public readonly Scene Scene;
         public readonly ConcurrentQueue<string> Received = new ConcurrentQueue<string>();

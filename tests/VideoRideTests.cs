@@ -11,8 +11,6 @@ namespace Tests
     /// </summary>
     public class VideoRideTests
     {
-        private const string AddRider = "add_rider {\"ID\":42,\"name\":\"Ann\",\"sex\":1,\"weight\":60,\"bikeWeight\":8,\"ftp\":200}";
-        private const string Power = "rider_data {\"ID\":42,\"power\":250,\"cadence\":90,\"heartRate\":-1}";
 
         private static string VideoRoute(string url, bool opticalFlow, string more = "")
         {
@@ -31,7 +29,7 @@ namespace Tests
         public void VideoPlaysAtTheRidersSpeedAndSeeksOverALargeGap()
         {
             using var host = new SceneHost();
-            host.Send(VideoRoute(Video(true), true), AddRider, "start_ride", Power);
+            host.Send(VideoRoute(Video(true), true), SceneHost.AddRider, "start_ride", SceneHost.Power);
             var interpolator = host.Controller.videoInterpolator;
             Assert.Equal(new Vector2Int(1920, 1080), interpolator.videoResolution);
             Assert.Equal(2.5f, interpolator.displacement);
@@ -56,7 +54,7 @@ namespace Tests
         public void VideoErrorsShowADialogWhoseButtonQuits(bool? withInfo, bool opticalFlow, string error)
         {
             using var host = new SceneHost();
-            host.Send(VideoRoute(withInfo == null ? "/no/such/video.mp4" : Video(false), opticalFlow), AddRider);
+            host.Send(VideoRoute(withInfo == null ? "/no/such/video.mp4" : Video(false), opticalFlow), SceneHost.AddRider);
             host.Frames(3);
             var ui = host.Scene.uiContainer;
             Assert.True(ui.errorDialog.activeSelf);
@@ -76,7 +74,7 @@ namespace Tests
                 scene.trainingController.showGhostRiders = true;
             });
             string bot = "add_virtual_rider {\"name\":\"Bot\",\"sex\":0,\"weight\":70,\"bikeWeight\":8,\"power\":200}";
-            host.Send(VideoRoute(Video(false), false), AddRider, bot, bot, "start_ride", Power);
+            host.Send(VideoRoute(Video(false), false), SceneHost.AddRider, bot, bot, "start_ride", SceneHost.Power);
             host.Frames(20, 0.1f, true);
             var riders = host.Controller.GetComponentsInChildren<RouteRiderController>(true);
             Assert.Equal(3, riders.Length);
@@ -86,7 +84,7 @@ namespace Tests
             Assert.Contains("Sign finish", host.Screen() + string.Join(",", host.Controller.GetComponentsInChildren<Transform>(true).Select(t => t.name)));
 
             host.Controller.MainRider.RouteDistance = 150;
-            host.Send(Power);
+            host.Send(SceneHost.Power);
             host.Frames(3);
             Assert.Equal(2, host.Controller.GhostRiders.Count);
         }
