@@ -3,12 +3,15 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The results dialog (shown from the finish) and the splits leaderboard, each with its row prefabs.
+/// The prefabs of the results dialog (shown from the finish) and the splits leaderboard, each with its row prefabs.
 /// </summary>
 public partial class Scene
 {
-    public ResultsWrapperScript resultsWrapper;
-    public SplitsWrapperScript splitsWrapper;
+    /// <summary>
+    /// The route's: UIContainer makes them from their prefabs for each route.
+    /// </summary>
+    public ResultsWrapperScript resultsWrapper => uiContainer.resultsWrapper;
+    public SplitsWrapperScript splitsWrapper => uiContainer.splitsWrapper;
 
     static partial void AddResults(Scene scene, GameObject ui, GameObject prefabs)
     {
@@ -16,7 +19,7 @@ public partial class Scene
         var controller = scene.trainingController;
 
         // The dialogs start disabled (the wrapper enables one) and hidden (Show enables the canvas).
-        var results = scene.resultsWrapper = Add<ResultsWrapperScript>("Results", ui);
+        var results = Add<ResultsWrapperScript>("Results", prefabs);
         var go = results.gameObject;
         go.SetActive(false);
         results.trainingController = controller;
@@ -42,7 +45,7 @@ public partial class Scene
             dialog.resultPrefab = resultPrefab.gameObject;
         }
 
-        var splits = scene.splitsWrapper = Add<SplitsWrapperScript>("Splits", ui);
+        var splits = Add<SplitsWrapperScript>("Splits", prefabs);
         splits.trainingController = controller;
         var approaching = new GameObject("Approaching");
         approaching.transform.SetParent(splits.transform);
@@ -68,8 +71,8 @@ public partial class Scene
             script.mainRiderPrefab = mainRowPrefab;
         }
 
-        scene.uiContainer.resultsWrapper = results;
-        scene.uiContainer.splitsWrapper = splits;
+        scene.uiContainer.resultsWrapperPrefab = go;
+        scene.uiContainer.splitsWrapperPrefab = splits.gameObject;
     }
 
     /// <summary>

@@ -204,8 +204,9 @@ public class SecondaryViewScript : MonoBehaviourWithLog
 
     public void Disable()
     {
-        // Hides the view and stops Update so the map is no longer moved.
+        // Hides the view and stops Update so the map is no longer moved; the next route's map is placed again.
         secondaryView.gameObject.SetActive(false);
         enabled = false;
+        currentPage = TrainingPagerController.Page.NotSet;
     }
 }

@@ -10,7 +10,15 @@ public class UIContainer : MonoBehaviour
     public RouteTrainingController trainingController;
     public FlashMessage flashMessage;
     public SecondaryViewScript secondaryViewScript;
+    public GameObject resultsWrapperPrefab;
+    public GameObject splitsWrapperPrefab;
+
+    /// <summary>
+    /// The route's results and splits, made from their prefabs for each route.
+    /// </summary>
+    [HideInInspector]
     public ResultsWrapperScript resultsWrapper;
+    [HideInInspector]
     public SplitsWrapperScript splitsWrapper;
 
     public GameObject loadingPanel;
@@ -61,20 +69,26 @@ public class UIContainer : MonoBehaviour
     /// </summary>
     public void Initialize() {
         loadingPanel.SetActive(false);
+        resultsWrapper = Instantiate(resultsWrapperPrefab, transform).GetComponent<ResultsWrapperScript>();
+        splitsWrapper = Instantiate(splitsWrapperPrefab, transform).GetComponent<SplitsWrapperScript>();
         // the counterpart of its Disable: the view shows again and the script runs
         secondaryViewScript.secondaryView.gameObject.SetActive(true);
         secondaryViewScript.enabled = true;
     }
 
     /// <summary>
-    /// The route is closed: hides what was shown for it.
+    /// The route is closed: hides what was shown for it and destroys its results and splits.
     /// </summary>
     public void Destroy() {
         errorDialog.SetActive(false);
         loadingPanel.SetActive(false);
         secondaryViewScript.Disable();
-        resultsWrapper.Destroy();
-        resultsWrapper.gameObject.SetActive(false);
-        splitsWrapper.Destroy();
+        // none were made when the route did not load
+        if (resultsWrapper) {
+            resultsWrapper.Destroy();
+            Destroy(resultsWrapper.gameObject);
+            splitsWrapper.Destroy();
+            Destroy(splitsWrapper.gameObject);
+        }
     }
 }

@@ -113,9 +113,17 @@ namespace Tests
             Assert.Equal(2, content.childCount);
             Assert.False(map.SecondaryViewMode);
 
+            // closed on the statistics page, then on the video page: the next route's map alone goes there
             Press(host, KeyCode.R);
+            string video = VideoRideTests.VideoRoute(VideoRideTests.Video(false), false);
+            host.Send("close_route", video);
+            host.Frames(1);
+            host.Send("close_route", video);
+            host.Frames(1);
+            mapPage = host.Scene.pagerController.GetMapPageGameObject().transform;
+            Assert.Equal((1, mapPage), (view.childCount, view.GetChild(0)));
             host.Send("set_settings {\"secondaryView\":false}");
-            Assert.Same(mapPage, content.GetChild(0));
+            Assert.Same(content, mapPage.parent);
             Assert.Equal(0, view.childCount);
         }
 

@@ -57,12 +57,6 @@ namespace Tests
                 host.Frames(16);
                 Assert.True(dialog.GetComponent<Canvas>().enabled);
                 Assert.Equal((rows, you), (Rows(dialog.resultsCanvas), Row(dialog.result)));
-
-                host.Send("close_route");
-                Assert.False(dialog.gameObject.activeSelf);
-                Ride("}", records, host, SceneHost.AddRider.Replace("Ann", "Bob")).Controller.MainRider.RouteDistance = 1000;
-                host.Frames(3);
-                Assert.Equal(you.Replace("Ann", "Bob"), Row(dialog.result));
             }
             finally
             {
@@ -71,9 +65,13 @@ namespace Tests
         }
 
         [Fact]
-        public void LocalRaceSplitsShowTheTimesAheadThenTheSplitTime()
+        public void LocalRaceAfterARouteShowsItsOwnSplitsAndResultsThenAPlainRouteNone()
         {
-            using var host = Ride(",\"race\":true}", Splits(0, 2, 3, 100, 200, 300, 400));
+            using var host = Ride("}", Splits(1, 4, 5, 6, 7));
+            host.Controller.MainRider.RouteDistance = 1000;
+            host.Frames(60);
+            host.Send("close_route");
+            Ride(",\"race\":true}", Splits(0, 2, 3, 100, 200, 300, 400), host);
             host.Frames(1);
             Assert.Equal("1.R0 Ann R2 R3 R100 R200", Board(host));
             host.Frames(30);
@@ -85,6 +83,16 @@ namespace Tests
             Assert.Contains("SplitTime: 0:00:03", host.Screen());
             host.Frames(50);
             Assert.DoesNotContain("OnSplit", host.Screen());
+
+            host.Controller.MainRider.RouteDistance = 1000;
+            host.Frames(44);
+            var dialog = host.Scene.resultsWrapper.GetComponent<RouteResultsDialogScript>();
+            Assert.False(dialog.GetComponent<Canvas>().enabled);
+            host.Frames(16);
+            Assert.Equal("1.R0 2.R2+ 3.R3+ 4.Ann+ 5.R100+", Rows(dialog.resultsCanvas));
+            host.Send("close_route");
+            Ride("}", Splits(0, 2), host).Frames(2);
+            Assert.Equal("", Board(host));
         }
 
         [Fact]

@@ -108,11 +108,9 @@ namespace Tests
             host.Send("remove_rider {\"ID\":42}");
             Assert.Null(host.Controller.MainRider);
 
-            host.Send("close_route");
-            Assert.False(host.Controller.Initialized);
-            Assert.Null(host.Controller.Route);
-            host.Send(SceneHost.Route + "}", AddRider);
-            Assert.True(host.Controller.Initialized);
+            // closed and the next route in one write, as a host switching routes sends them
+            host.Send("close_route", SceneHost.Route + "}", AddRider);
+            Assert.True(host.Controller.Route && host.Controller.IsMapActive);
             Assert.NotNull(host.Controller.MainRider);
 
             host.Send("quit");

@@ -12,13 +12,13 @@ namespace Tests
     public class VideoRideTests
     {
 
-        private static string VideoRoute(string url, bool opticalFlow, string more = "")
+        internal static string VideoRoute(string url, bool opticalFlow, string more = "")
         {
             return SceneHost.Route + ",\"videoUrl\":\"" + url + "\",\"videoFps\":30,\"useOpticalFlow\":" + (opticalFlow ? "true" : "false")
                 + ",\"videoPoints\":[{\"frame\":0,\"distance\":0},{\"frame\":3000,\"distance\":1000}]" + more + "}";
         }
 
-        private static string Video(bool withInfo)
+        internal static string Video(bool withInfo)
         {
             string path = Path.Combine(Path.GetTempPath(), "ride-video-" + withInfo + ".mp4");
             File.WriteAllBytes(path, VideoInfoReaderTests.Mp4(withInfo));
@@ -59,7 +59,11 @@ namespace Tests
             var ui = host.Scene.uiContainer;
             Assert.True(ui.errorDialog.activeSelf);
             Assert.StartsWith(error, ui.errorDialogText.text);
-            ui.ErrorDialogButtonClick();
+            // a video that never loads: the host's quit ends the game
+            if (withInfo == null)
+                host.Send("quit");
+            else
+                ui.ErrorDialogButtonClick();
             Assert.True(RideTests.ThreadPoolRun(Player.Run));
         }
 

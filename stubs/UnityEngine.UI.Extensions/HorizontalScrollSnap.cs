@@ -6,6 +6,7 @@ namespace UnityEngine.UI.Extensions
 {
     /// <summary>
     /// A pager whose pages live under its first child. A page change raises the start, changed and end events.
+    /// Its callers keep ChildObjects, the pages, in step themselves; removing takes the pages out of it by index.
     /// </summary>
     public class HorizontalScrollSnap : MonoBehaviour
     {
@@ -28,13 +29,13 @@ namespace UnityEngine.UI.Extensions
 
         public void RemoveChild(int index, out GameObject childRemoved)
         {
-            childRemoved = Container.GetChild(index).gameObject;
+            childRemoved = ChildObjects[index];
             childRemoved.transform.SetParent(null);
         }
 
         public void RemoveAllChildren(out GameObject[] childrenRemoved)
         {
-            childrenRemoved = Enumerable.Range(0, Container.childCount).Select(i => Container.GetChild(i).gameObject).ToArray();
+            childrenRemoved = ChildObjects.ToArray();
             foreach (var go in childrenRemoved)
                 go.transform.SetParent(null);
             CurrentPage = 0;
