@@ -19,9 +19,8 @@ public partial class Scene
         gearing.maxGear = 10;
         gearing.gear = 5;
         gearing.gearText = Add<Text>("Gear", gearing.gameObject);
-        // Their clicks call ButtonPlusClick and ButtonMinusClick.
-        Add<Image>("GearPlus", gearing.gameObject);
-        Add<Image>("GearMinus", gearing.gameObject);
+        Add<Button>("GearPlus", gearing.gameObject).onClick.AddListener(gearing.ButtonPlusClick);
+        Add<Button>("GearMinus", gearing.gameObject).onClick.AddListener(gearing.ButtonMinusClick);
 
         var shortcuts = scene.shortcutsController = Add<KeyboardShortcutsController>("KeyboardShortcuts");
         shortcuts.trainingPager = scene.pagerController;

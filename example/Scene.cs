@@ -47,6 +47,7 @@ public partial class Scene
         container.errorDialog.transform.SetParent(ui.transform);
         container.errorDialog.SetActive(false);
         container.errorDialogText = Add<Text>("ErrorText", container.errorDialog);
+        Add<Button>("ErrorButton", container.errorDialog).onClick.AddListener(container.ErrorDialogButtonClick);
         container.flashMessage = Add<FlashMessage>("FlashMessage", ui);
         container.flashMessage.messageText = Add<Text>("FlashText", container.flashMessage.gameObject);
         container.flashMessage.messageText.gameObject.SetActive(false);
@@ -90,6 +91,37 @@ public partial class Scene
         AddOnline(scene, ui, prefabs);
         AddResults(scene, ui, prefabs);
         return scene;
+    }
+
+    /// <summary>
+    /// What the command line sets: the screen's size and dpi (-screen-width, -screen-height, -screen-dpi) and
+    /// the training controller's inspector option -showGhostRiders.
+    /// </summary>
+    public void Configure(string[] args)
+    {
+        if (Option(args, "-screen-width") is string width)
+            Screen.width = int.Parse(width);
+        if (Option(args, "-screen-height") is string height)
+            Screen.height = int.Parse(height);
+        if (Option(args, "-screen-dpi") is string dpi)
+            Screen.dpi = float.Parse(dpi, System.Globalization.CultureInfo.InvariantCulture);
+        trainingController.showGhostRiders = Array.IndexOf(args, "-showGhostRiders") >= 0;
+    }
+
+    /// <summary>
+    /// Runs the frames until the game quits, prints the screen, then destroys every object, as the engine does at quit.
+    /// </summary>
+    public static void Run()
+    {
+        Player.Run();
+        Player.PrintScreen(Console.Out);
+        Player.Reset();
+    }
+
+    internal static string Option(string[] args, string name)
+    {
+        int i = Array.IndexOf(args, name);
+        return i >= 0 && i < args.Length - 1 ? args[i + 1] : null;
     }
 
     // The parts of later issues, each in its own file (Scene.Controls.cs, Scene.Online.cs, Scene.Results.cs).

@@ -12,7 +12,8 @@ using UnityEngine;
 /// </summary>
 public abstract class BaseTrainingController<T> : MonoBehaviourWithLog where T : RealRider
 {
-    private const int BackgroundUpdateInterval = 1000; //ms
+    // under the 1 s of the slope's send limit, so that the slope goes once a second in the background
+    private const int BackgroundUpdateInterval = 100; //ms
 
     public SettingsController settingsController;
     public MessagingController messagingController;
@@ -59,6 +60,8 @@ public abstract class BaseTrainingController<T> : MonoBehaviourWithLog where T :
 
     protected virtual void UpdateOnBackground() {
         lock (backgroundLock) {
+            // no frame runs in the background: the host's lines are handled here
+            messagingController.HandleLines();
             Training.Update(BackgroundUpdateInterval / 1000.0);
         }
         UpdateRiders();

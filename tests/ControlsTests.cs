@@ -33,7 +33,8 @@ namespace Tests
             Assert.Equal(0, host.Scene.settingsController.Settings.mapType);
 
             Press(host, KeyCode.D, KeyCode.A);
-            Press(host, KeyCode.Keypad6);
+            Player.Click("GearPlus");
+            Press(host);
             Assert.Equal(new[] { "set_gear {\"ID\":42,\"gear\":6}", "set_gear {\"ID\":42,\"gear\":7}" }, host.Lines("set_gear"));
             for (int i = 0; i < 8; i++)
                 Press(host, i % 2 == 0 ? KeyCode.A : KeyCode.Keypad4);
@@ -130,25 +131,20 @@ namespace Tests
         private class Scaled : PhoneSizeScalingScript { }
 
         [Fact]
-        public void PhoneLayoutDropsStatisticsTabsAndScales()
+        public void PhoneLayoutFromTheCommandLineDropsStatisticsTabsAndScales()
         {
-            Screen.dpi = 600;
-            try
-            {
-                Scaled scaled = null;
-                using var host = new SceneHost(s => scaled = new GameObject("Scaled").AddComponent<Scaled>());
-                host.Send(SceneHost.Route + "}");
-                Press(host, KeyCode.R);
-                host.Frames(1);
-                var view = host.Scene.pagerController.GetStatisticsPageGameObject().GetComponent<StatisticsScript>().view;
-                Assert.False(view.WpKgTab || view.FtpTab || view.CadenceTab);
-                Assert.Equal(new Vector3(0.7f, 0.7f, 1), view.PowerTab.transform.localScale);
-                Assert.Equal(new Vector3(0.8f, 0.8f, 1), scaled.transform.localScale);
-            }
-            finally
-            {
-                Screen.dpi = 96;
-            }
+            Scaled scaled = null;
+            using var host = new SceneHost(s => {
+                s.Configure(new[] { "-screen-width", "1080", "-screen-height", "2340", "-screen-dpi", "440" });
+                scaled = new GameObject("Scaled").AddComponent<Scaled>();
+            });
+            host.Send(SceneHost.Route + "}");
+            Press(host, KeyCode.R);
+            host.Frames(1);
+            var view = host.Scene.pagerController.GetStatisticsPageGameObject().GetComponent<StatisticsScript>().view;
+            Assert.False(view.WpKgTab || view.FtpTab || view.CadenceTab);
+            Assert.Equal(new Vector3(0.7f, 0.7f, 1), view.PowerTab.transform.localScale);
+            Assert.Equal(new Vector3(0.8f, 0.8f, 1), scaled.transform.localScale);
         }
     }
 }

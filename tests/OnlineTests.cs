@@ -141,6 +141,11 @@ namespace Tests
             Assert.InRange(split[1].time, 89.5, 95);
             Assert.Equal((0, 2), (changes.Last().Item1, changes.Last().Item2.Count));
             Assert.Empty(controller.GetSplitResults(1));
+
+            // quit destroys every object: the other game sees the rider go at once
+            host.Send("quit");
+            Assert.True(RideTests.ThreadPoolRun(Scene.Run));
+            Assert.True(Until(host, other, () => other.Data.Any(d => d.Id == 42 && d.Status == RiderStatus.Disconnected), 40));
             typeof(UtcTimeSource).GetProperty("Offset").SetValue(null, TimeSpan.Zero);
         }
     }

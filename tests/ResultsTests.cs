@@ -44,24 +44,16 @@ namespace Tests
         [InlineData(false, -1, "1.Ann", "1.Ann")]
         public void RouteResultsListTheRecordsWithTheRiderAfterTheirDelay(bool phone, int step, string rows, string you)
         {
-            Screen.dpi = phone ? 600 : 96;
-            try
-            {
-                // step -1: a route without records
-                var records = step < 0 ? "set_settings {}" : Splits(step, 2 * step, 3 * step, 4 * step, 5 * step, 6 * step);
-                using var host = Ride("}", records);
-                host.Controller.MainRider.RouteDistance = 1000;
-                var dialog = host.Scene.resultsWrapper.GetComponent<RouteResultsDialogScript>();
-                host.Frames(44);
-                Assert.False(dialog.GetComponent<Canvas>().enabled);
-                host.Frames(16);
-                Assert.True(dialog.GetComponent<Canvas>().enabled);
-                Assert.Equal((rows, you), (Rows(dialog.resultsCanvas), Row(dialog.result)));
-            }
-            finally
-            {
-                Screen.dpi = 96;
-            }
+            // step -1: a route without records
+            var records = step < 0 ? "set_settings {}" : Splits(step, 2 * step, 3 * step, 4 * step, 5 * step, 6 * step);
+            using var host = Ride("}", records, new SceneHost(s => s.Configure(phone ? new[] { "-screen-dpi", "600" } : new string[0])));
+            host.Controller.MainRider.RouteDistance = 1000;
+            var dialog = host.Scene.resultsWrapper.GetComponent<RouteResultsDialogScript>();
+            host.Frames(44);
+            Assert.False(dialog.GetComponent<Canvas>().enabled);
+            host.Frames(16);
+            Assert.True(dialog.GetComponent<Canvas>().enabled);
+            Assert.Equal((rows, you), (Rows(dialog.resultsCanvas), Row(dialog.result)));
         }
 
         [Fact]

@@ -158,17 +158,20 @@ namespace Tests
         }
 
         [Fact]
-        public void RidersKeepMovingAndTheSlopeKeepsGoingInTheBackground()
+        public void InTheBackgroundTheHostsPowerKeepsTheRiderGoingAndTheSlopeGoesEachSecond()
         {
-            using var host = Ride();
+            using var host = Ride("{\"autoPause\":true}");
             host.Frames(2);
             float distance = host.Controller.MainRider.RouteDistance;
             int slopes = host.Lines("set_slope").Length;
             Player.Pause(true);
-            Thread.Sleep(2500);
+            // no frame runs there
+            for (int i = 0; i < 6; i++, Thread.Sleep(900))
+                host.Send(SceneHost.Power);
             Player.Pause(false);
-            Assert.True(host.Controller.MainRider.RouteDistance > distance);
-            Assert.True(host.Lines("set_slope").Length > slopes);
+            host.Controller.MainRider.GetCurrentValue(SampleType.Power, out bool power);
+            Assert.True(power && host.Controller.Training.IsRunning && host.Controller.MainRider.RouteDistance > distance);
+            Assert.InRange(host.Lines("set_slope").Length - slopes, 5, 7);
         }
 
         internal static bool ThreadPoolRun(System.Action run)

@@ -29,7 +29,7 @@ namespace Tests
         public void VideoPlaysAtTheRidersSpeedAndSeeksOverALargeGap()
         {
             using var host = new SceneHost();
-            host.Send(VideoRoute(Video(true), true), SceneHost.AddRider, "start_ride", SceneHost.Power);
+            host.Send(VideoRoute(new System.Uri(Video(true)).AbsoluteUri, true), SceneHost.AddRider, "start_ride", SceneHost.Power);
             var interpolator = host.Controller.videoInterpolator;
             Assert.Equal(new Vector2Int(1920, 1080), interpolator.videoResolution);
             Assert.Equal(2.5f, interpolator.displacement);
@@ -63,22 +63,19 @@ namespace Tests
             if (withInfo == null)
                 host.Send("quit");
             else
-                ui.ErrorDialogButtonClick();
+                Player.Click("ErrorButton");
             Assert.True(RideTests.ThreadPoolRun(Player.Run));
         }
 
         [Fact]
-        public void ArRidePlacesRidersInLanesFollowsTheCameraAndAddsGhosts()
+        public void ArRideFromAnAssetFilePlacesRidersInLanesFollowsTheCameraAndAddsGhosts()
         {
-            using var host = new SceneHost(scene => {
-                var route = new GameObject("Route").AddComponent<Route>();
-                route.cameraPositions = route.filteredCameraPositions = Enumerable.Range(0, 3001).Select(f => new Vector3(0, 2, f / 3f)).ToArray();
-                route.cameraRotations = new Vector3[3001];
-                route.cameraFieldOfView = Enumerable.Repeat(60f, 3001).ToArray();
-                scene.trainingController.showGhostRiders = true;
-            });
+            string asset = Path.Combine(Path.GetTempPath(), "route.asset"), positions = string.Join(",", Enumerable.Range(0, 3001).Select(f => "{\"z\":" + f + "}"));
+            File.WriteAllText(asset, "{\"scene\":\"route_scene\",\"objects\":[{\"name\":\"Route\",\"components\":{\"Route\":{\"cameraPositions\":[" + positions
+                + "],\"filteredCameraPositions\":[" + positions + "],\"cameraRotations\":[{}],\"cameraFieldOfView\":[60]}}}]}");
+            using var host = new SceneHost(scene => scene.Configure(new[] { "-showGhostRiders" }));
             string bot = "add_virtual_rider {\"name\":\"Bot\",\"sex\":0,\"weight\":70,\"bikeWeight\":8,\"power\":200}";
-            host.Send(VideoRoute(Video(false), false), SceneHost.AddRider, bot, bot, "start_ride", SceneHost.Power);
+            host.Send(VideoRoute(Video(false), false, ",\"routeAssetFilePath\":\"" + asset + "\""), SceneHost.AddRider, bot, bot, "start_ride", SceneHost.Power);
             host.Frames(20, 0.1f, true);
             var riders = host.Controller.GetComponentsInChildren<RouteRiderController>(true);
             Assert.Equal(3, riders.Length);

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -84,13 +85,32 @@ namespace UnityEngine
         public bool isDone => Player.frame >= doneFrame;
     }
 
+    /// <summary>
+    /// A bundle holding one scene; it is read from a plain JSON file that lists the scene's objects, each with its
+    /// components and their public field values:
+    /// {"scene": "route_scene", "objects": [{"name": "Route", "components": {"Route": {"cameraPositions": [...]}}}]}.
+    /// </summary>
     public class AssetBundle : Object
     {
-        public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new AssetBundle() : null;
+        internal static readonly List<AssetBundle> loaded = new List<AssetBundle>();
+        internal JsonElement content;
 
-        public void Unload(bool unloadAllLoadedObjects)
+        /// <summary>
+        /// Null for a missing file.
+        /// </summary>
+        public static AssetBundle LoadFromFile(string path)
         {
+            if (!File.Exists(path))
+                return null;
+            var bundle = new AssetBundle { content = JsonDocument.Parse(File.ReadAllText(path)).RootElement };
+            loaded.Add(bundle);
+            return bundle;
         }
+
+        /// <summary>
+        /// Its scene can't be loaded any more; unloading the scene destroys the scene's objects.
+        /// </summary>
+        public void Unload(bool unloadAllLoadedObjects) => loaded.Remove(this);
     }
 
     public static class Resources

@@ -34,9 +34,11 @@ namespace UnityEngine
         /// <summary>
         /// Awake runs at once when the object is active in the hierarchy, else when it first becomes active.
         /// </summary>
-        public T AddComponent<T>() where T : Component
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(System.Type type)
         {
-            var c = (T)System.Activator.CreateInstance(typeof(T), true);
+            var c = (Component)System.Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);
             Player.Wake(this);

@@ -21,23 +21,37 @@ namespace UnityEngine
         internal static readonly List<Object> doomed = new List<Object>();
         internal static readonly List<KeyCode> down = new List<KeyCode>();
         private static readonly List<KeyCode> pressed = new List<KeyCode>();
+        private static readonly List<string> clicked = new List<string>();
+        private static readonly object frameLock = new object();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         internal static int frame;
         internal static volatile bool quit;
+        private static bool paused;
 
         /// <summary>
-        /// One frame: Start, Update, coroutines, LateUpdate, OnGUI, then the destroys.
+        /// One frame: Start, the clicks, Update, coroutines, LateUpdate, OnGUI, then the destroys. None runs in
+        /// the background (paused).
         /// </summary>
         public static void Step(float deltaTime)
+        {
+            lock (frameLock)
+                if (!paused)
+                    Frame(deltaTime);
+        }
+
+        private static void Frame(float deltaTime)
         {
             frame++;
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             down.Clear();
+            string[] clicks;
             lock (pressed)
             {
                 down.AddRange(pressed.Distinct());
                 pressed.Clear();
+                clicks = clicked.ToArray();
+                clicked.Clear();
             }
             foreach (var b in Live())
                 if (b.awoken && !b.started)
@@ -45,6 +59,8 @@ namespace UnityEngine
                     b.started = true;
                     Send(b, "Start");
                 }
+            foreach (var b in Live().OfType<Button>().Where(b => clicks.Contains(b.name)).ToArray())
+                b.onClick.Invoke();
             Pass("Update");
             foreach (var c in coroutines.ToArray())
                 c.Step();
@@ -90,6 +106,15 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// The enabled Button of each active object of that name is clicked in the next frame. Thread-safe.
+        /// </summary>
+        public static void Click(string objectName)
+        {
+            lock (pressed)
+                clicked.Add(objectName);
+        }
+
+        /// <summary>
         /// Prints each active object's name, indented by depth, with the text of its enabled Text components.
         /// </summary>
         public static void PrintScreen(TextWriter writer)
@@ -98,14 +123,21 @@ namespace UnityEngine
                 Print(writer, g, 0);
         }
 
+        /// <summary>
+        /// Puts the game into the background (no frame runs there) or brings it back. Thread-safe.
+        /// </summary>
         public static void Pause(bool paused)
         {
-            foreach (var b in Live())
-                Send(b, "OnApplicationPause", paused);
+            lock (frameLock)
+            {
+                Player.paused = paused;
+                foreach (var b in Live())
+                    Send(b, "OnApplicationPause", paused);
+            }
         }
 
         /// <summary>
-        /// Destroys every object and clears the frame state.
+        /// Destroys every object (as the engine does at quit) and clears the frame state and the screen's size.
         /// </summary>
         public static void Reset()
         {
@@ -117,8 +149,16 @@ namespace UnityEngine
             doomed.Clear();
             down.Clear();
             lock (pressed)
+            {
                 pressed.Clear();
+                clicked.Clear();
+            }
             SceneManager.loaded.Clear();
+            AssetBundle.loaded.Clear();
+            Screen.width = 1920;
+            Screen.height = 1080;
+            Screen.dpi = 96;
+            paused = false;
             Time.time = Time.deltaTime = 0;
             frame = 0;
             quit = false;

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's UI (UnityEngine.UI, and Canvas, RectOffset): components holding what the code sets.
 using System;
+using UnityEngine.Events;
 
 namespace UnityEngine
 {
@@ -45,5 +46,13 @@ namespace UnityEngine.UI
     public class GridLayoutGroup : MonoBehaviour
     {
         public Vector2 cellSize;
+    }
+
+    /// <summary>
+    /// Player.Click invokes onClick, as a click on the button does.
+    /// </summary>
+    public class Button : MonoBehaviour
+    {
+        public UnityEvent onClick = new UnityEvent();
     }
 }

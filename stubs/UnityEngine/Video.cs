@@ -42,7 +42,7 @@ namespace UnityEngine.Video
         }
 
         /// <summary>
-        /// Raises prepareCompleted on a later frame when url names an existing file, else errorReceived.
+        /// Raises prepareCompleted on a later frame when url (a path or a file:// URL) names an existing file, else errorReceived.
         /// </summary>
         public void Prepare() => prepareFrame = Player.frame;
 
@@ -61,7 +61,7 @@ namespace UnityEngine.Video
             if (prepareFrame >= 0 && Player.frame > prepareFrame)
             {
                 prepareFrame = -1;
-                if (File.Exists(url))
+                if (File.Exists(url.StartsWith("file://") ? new System.Uri(url).LocalPath : url))
                     prepareCompleted?.Invoke(this);
                 else
                     errorReceived?.Invoke(this, "Cannot read the video file " + url);

@@ -65,27 +65,38 @@ namespace Assets.Scripts.Messaging
 
         void Update()
         {
-            while (receivedLines.TryDequeue(out string received))
-                waitingLines.Add(received);
+            HandleLines();
+        }
 
-            // While the route loads, close_route (whose Destroy cancels the load) and quit are taken at once;
-            // the lines before them were for the route they end.
-            if (trainingController.Initializing)
-                waitingLines.RemoveRange(0, Math.Max(0, waitingLines.FindIndex(l => l == "close_route" || l == "quit")));
-
-            // Other messages wait while the route is being loaded or closed, so they reach a complete controller.
-            while (waitingLines.Count > 0 && !trainingController.Destroying
-                && (!trainingController.Initializing || waitingLines[0] == "close_route" || waitingLines[0] == "quit"))
+        /// <summary>
+        /// Handles the received lines, in order: in Update, and on the training controller's background timer.
+        /// </summary>
+        public void HandleLines()
+        {
+            lock (waitingLines)
             {
-                string line = waitingLines[0];
-                waitingLines.RemoveAt(0);
-                int space = line.IndexOf(' ');
-                string name = space < 0 ? line : line.Substring(0, space);
-                string json = space < 0 ? null : line.Substring(space + 1);
-                Handle(name, json);
-                // The closed route's objects go at the end of the frame: the next line waits for the next frame.
-                if (name == "close_route")
-                    break;
+                while (receivedLines.TryDequeue(out string received))
+                    waitingLines.Add(received);
+
+                // While the route loads, close_route (whose Destroy cancels the load) and quit are taken at once;
+                // the lines before them were for the route they end.
+                if (trainingController.Initializing)
+                    waitingLines.RemoveRange(0, Math.Max(0, waitingLines.FindIndex(l => l == "close_route" || l == "quit")));
+
+                // Other messages wait while the route is being loaded or closed, so they reach a complete controller.
+                while (waitingLines.Count > 0 && !trainingController.Destroying
+                    && (!trainingController.Initializing || waitingLines[0] == "close_route" || waitingLines[0] == "quit"))
+                {
+                    string line = waitingLines[0];
+                    waitingLines.RemoveAt(0);
+                    int space = line.IndexOf(' ');
+                    string name = space < 0 ? line : line.Substring(0, space);
+                    string json = space < 0 ? null : line.Substring(space + 1);
+                    Handle(name, json);
+                    // The closed route's objects go at the end of the frame: the next line waits for the next frame.
+                    if (name == "close_route")
+                        break;
+                }
             }
         }
 
