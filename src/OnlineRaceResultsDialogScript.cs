@@ -24,10 +24,13 @@ public class OnlineRaceResultsDialogScript : BaseResultsDialogScript
 
     public override void AddResults(RealRider rider, double userFinishTime)
     {
-        // Final split results are fetched only once; later updates arrive through
+        // Final split results are fetched only once; later updates, from now on, arrive through
         // SplitDataChanged.
         if (allResults == null)
+        {
             allResults = OnlineRaceController.GetSplitResults(trainingController.Splits.Length - 1);
+            OnlineRaceController.onSplitDataChanged += SplitDataChanged;
+        }
 
         if(dialogSet)
             return;
@@ -61,21 +64,6 @@ public class OnlineRaceResultsDialogScript : BaseResultsDialogScript
 
         SetUserResult(result, mainRiderResult, bestTime);
         dialogSet = true;
-    }
-
-    /// <summary>
-    /// Subscribes to split data changes of the online race
-    /// and starts showing the dialog.
-    /// </summary>
-    protected override void Start()
-    {
-        if (OnlineRaceController != null)
-        {
-            OnlineRaceController.onSplitDataChanged += SplitDataChanged;
-        }
-
-        
-        base.Start();
     }
 
     /// <summary>

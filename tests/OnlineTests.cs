@@ -17,7 +17,7 @@ namespace Tests
         private const string AddRider = "add_rider {\"ID\":42,\"name\":\"Ann\",\"sex\":1,\"weight\":60,\"bikeWeight\":8,\"ftp\":200,\"country\":\"NL\"}";
 
         /// <summary>
-        /// Another game on route 7 with one rider, Bob, at Distance; it keeps what it receives.
+        /// Another game on route 7 (or in the online race) with one rider, Bob, at Distance; it keeps what it receives.
         /// </summary>
         private sealed class OtherGame : IRouteClientWorker, IDisposable
         {
@@ -27,15 +27,18 @@ namespace Tests
             public readonly List<RiderRuntimeData> Data = new List<RiderRuntimeData>();
             public readonly List<MPCommon.Messages.SplitResult> Splits = new List<MPCommon.Messages.SplitResult>();
 
-            public OtherGame(MPServer server, int id)
+            private readonly int race;
+
+            public OtherGame(MPServer server, int id, int race = 0)
             {
                 Id = id;
+                this.race = race;
                 Client = new Client("other", this);
                 Client.SplitResultsReceived += (s, msg) => Splits.AddRange(msg.Results);
                 Client.Start("127.0.0.1", server.Port);
             }
 
-            public RoomId RoomId => new RoomId(RideKind.Route, 7);
+            public RoomId RoomId => race == 0 ? new RoomId(RideKind.Route, 7) : new RoomId(RideKind.OnlineRace, race);
             public bool IsInitializationCompleted => true;
             public void FillRidersInfo(RidersInfoMessage msg) => msg.Riders.Add(new RiderInfo { Id = Id, Username = "Bob" });
             public void FillRidersRuntimeData(RidersRuntimeDataMessage msg) => msg.RidersData.Add(new RiderRuntimeData { Id = Id, Distance = Distance, Status = RiderStatus.Running });
@@ -118,7 +121,7 @@ namespace Tests
             ntp.Start(new IPEndPoint(IPAddress.Loopback, 123), TimeSpan.FromSeconds(30));
             UtcTimeSource.NtpServer = "127.0.0.1";
             using var server = Server();
-            using var other = new OtherGame(server, 77);
+            using var other = new OtherGame(server, 77, 5);
             string start = DateTime.UtcNow.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss");
             using var host = Game(server, ",\"onlineRaceId\":5,\"onlineRaceStart\":\"" + start + "\"}", "[{\"distance\":300},{\"distance\":1000}]");
             var controller = host.Scene.onlineRaceNetworkController;
@@ -141,6 +144,14 @@ namespace Tests
             Assert.InRange(split[1].time, 89.5, 95);
             Assert.Equal((0, 2), (changes.Last().Item1, changes.Last().Item2.Count));
             Assert.Empty(controller.GetSplitResults(1));
+
+            // race 6 on the same route has a room of its own, and a plain ride on it sees no racer
+            host.Send("close_route", SceneHost.Route + ",\"onlineRaceId\":6,\"onlineRaceStart\":\"" + start + "\"}", "set_splits {\"splits\":[{\"distance\":300}]}", AddRider, "start_ride");
+            int answers = changes.Count;
+            Assert.True(Until(host, other, () => changes.Count > answers));
+            Assert.Empty(controller.GetSplitResults(0));
+            host.Send("close_route", SceneHost.Route + "}", AddRider, "start_ride");
+            Assert.False(Until(host, other, () => host.Controller.NetRiders.Count > 0, 30));
 
             // quit destroys every object: the other game sees the rider go at once
             host.Send("quit");

@@ -144,7 +144,7 @@ namespace Tests
                 UtcTimeSource.StopSynchronize();
             }
 
-            public RoomId RoomId => new RoomId(RideKind.Route, 7);
+            public RoomId RoomId => new RoomId(RideKind.OnlineRace, 5);
             public bool IsInitializationCompleted => true;
             public void FillRidersInfo(RidersInfoMessage m) => m.Riders.AddRange(new[] { "Bob", "Cid" }.Select((n, i) => new RiderInfo { Id = 77 + i, Username = n }));
             public void FillRidersRuntimeData(RidersRuntimeDataMessage m) { }
@@ -161,9 +161,20 @@ namespace Tests
             race.Send(1, 77, 50);
             Assert.True(race.Until(() => scene.onlineRaceNetworkController.GetSplitResults(1).Any()));
             scene.trainingController.MainRider.RouteDistance = 1000;
-            Assert.True(race.Until(() => dialog.enabled && Row(dialog.result) == "2.Ann+" && Rows(dialog.resultsCanvas) == "1.Bob"));
+            Assert.True(race.Until(() => dialog.enabled && Row(dialog.result) == "2.Ann+" && Rows(dialog.resultsCanvas) == "1.Bob 2.Ann+"));
             race.Send(1, 78, 55);
             Assert.True(race.Until(() => Rows(dialog.resultsCanvas) == "1.Bob 2.Cid+ 3.Ann+"));
+        }
+
+        [Fact]
+        public void OnlineRaceResultsOfALoneFinisherShowTheRiderAsLeaderThenTheNextFinisher()
+        {
+            using var race = new Race();
+            var dialog = race.Host.Scene.resultsWrapper.GetComponent<OnlineRaceResultsDialogScript>();
+            race.Host.Controller.MainRider.RouteDistance = 1000;
+            Assert.True(race.Until(() => Rows(dialog.resultsCanvas) == "1.Ann"));
+            race.Send(1, 77, 70);
+            Assert.True(race.Until(() => Rows(dialog.resultsCanvas) == "1.Ann 2.Bob+"));
         }
 
         [Fact]

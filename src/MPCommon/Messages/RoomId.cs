@@ -6,7 +6,8 @@ namespace MPCommon.Messages
     {
         Route,
         World,
-        Street
+        Street,
+        OnlineRace
     }
 
     /// <summary>

@@ -57,6 +57,11 @@ namespace Assets.Scripts.Network
             return new UserSplitResult(result.RiderId, name, result.Time / 1000.0, position, country);
         }
 
+        /// <summary>
+        /// An online race has a room of its own, named by its id, whatever route it is on.
+        /// </summary>
+        public override RoomId RoomId => new RoomId(RideKind.OnlineRace, trainingController.RouteData.onlineRaceId);
+
         protected override bool ShouldClientStart()
         {
             return !trainingController.Training.IsPrepared;
