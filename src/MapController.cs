@@ -1,4 +1,4 @@
-using System.Globalization;
+using Assets.Scripts.Utils.Units;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -31,7 +31,10 @@ public class MapController : MonoBehaviour
             return;
         float distance = controller.MainRider != null ? controller.MainRider.RouteDistance : 0f;
         Settings settings = controller.settingsController.Settings;
-        distanceText.text = string.Format(CultureInfo.InvariantCulture, "{0:0.00} / {1:0.00} km, type {2}, zoom {3}",
-            distance / 1000f, controller.Route.Length / 1000f, settings.mapType, settings.mapZoom);
+        // in km, or in miles in the English unit system, as the statistics page shows them
+        UnitFormatter formatter = settings.UnitSystem == UnitSystem.English ? VTUnits.MilesFormatter : VTUnits.KilometresFormatter;
+        distanceText.text = string.Format("{0} / {1}, type {2}, zoom {3}",
+            formatter.FormatValue(UnitConverter.ConvertLength(distance, Unit.Meter, formatter.Unit)),
+            formatter.Format(UnitConverter.ConvertLength(controller.Route.Length, Unit.Meter, formatter.Unit)), settings.mapType, settings.mapZoom);
     }
 }

@@ -64,10 +64,10 @@ public abstract class RealRider : Rider
     }
 
     /// <summary>
-    /// 4th root of the mean of the 30 s rolling average power to the 4th.
+    /// 4th root of the mean of the 30 s rolling average power to the 4th, over the running time.
     /// </summary>
     private double GetNormalizedPower() {
-        LinearSpline power = GetSamples(SampleType.Power);
+        LinearSpline power = GetRunningSamples(SampleType.Power);
         if (power == null)
             return double.NaN;
         double sum = 0;

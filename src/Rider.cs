@@ -18,6 +18,8 @@ public abstract class Rider
 
     private readonly Dictionary<SampleType, Sample> currentSamples = new Dictionary<SampleType, Sample>();
     private readonly Dictionary<SampleType, LinearSpline> samples = new Dictionary<SampleType, LinearSpline>();
+    // The same values at the training's running time, for the statistics: paused time counts in none of them.
+    private readonly Dictionary<SampleType, LinearSpline> runningSamples = new Dictionary<SampleType, LinearSpline>();
     private double lastRunningTime;
     private double distance;
     private double routeDistance;
@@ -63,11 +65,11 @@ public abstract class Rider
     protected Route Route { get; private set; }
 
     /// <summary>
-    /// Work in J.
+    /// Work in J, over the running time.
     /// </summary>
     public double Work { get
         {
-            LinearSpline power = GetSamples(SampleType.Power);
+            LinearSpline power = GetRunningSamples(SampleType.Power);
             return power != null ? power.Integral(power.Start, power.End) : 0;
         } }
 
@@ -103,8 +105,19 @@ public abstract class Rider
         return spline;
     }
 
+    /// <summary>
+    /// The recorded values of the type at the training's running time, or null when none were recorded.
+    /// </summary>
+    protected LinearSpline GetRunningSamples(SampleType type) {
+        runningSamples.TryGetValue(type, out LinearSpline spline);
+        return spline;
+    }
+
+    /// <summary>
+    /// Time-weighted over the running time; NaN with no samples.
+    /// </summary>
     public double GetAverageValue(SampleType type) {
-        LinearSpline spline = GetSamples(type);
+        LinearSpline spline = GetRunningSamples(type);
         return spline != null ? spline.Average(spline.Start, spline.End) : double.NaN;
     }
 
@@ -149,12 +162,18 @@ public abstract class Rider
     public virtual void Dispose() {
         currentSamples.Clear();
         samples.Clear();
+        runningSamples.Clear();
     }
 
     private void Record(SampleType type, double time, double value) {
-        if (!samples.TryGetValue(type, out LinearSpline spline)) {
+        Record(samples, type, time, value);
+        Record(runningSamples, type, Training.RunningTime, value);
+    }
+
+    private static void Record(Dictionary<SampleType, LinearSpline> splines, SampleType type, double time, double value) {
+        if (!splines.TryGetValue(type, out LinearSpline spline)) {
             spline = new LinearSpline();
-            samples.Add(type, spline);
+            splines.Add(type, spline);
         }
         spline.Add(time, value);
     }

@@ -115,10 +115,10 @@ namespace Tests
         }
 
         [Fact]
-        public void SamplesAreRecordedWhileRunning()
+        public void SamplesAreRecordedWhileRunningAndTheStatisticsLeaveThePauseOut()
         {
             var training = new Training();
-            var rider = Join(new RouteRealRider(), training, MakeRoute(0, 0, 100000, 0), 100);
+            var rider = Join(new RouteRealRider { FTP = 300 }, training, MakeRoute(0, 0, 100000, 0), 100);
             Ride(training, 5, rider);
             Assert.Null(rider.GetSamples(SampleType.Power));
             Assert.Equal(double.NaN, rider.GetAverageValue(SampleType.Power));
@@ -131,12 +131,18 @@ namespace Tests
             training.Pause();
             rider.SetCurrentSample(new Sample(SampleType.Power, 500, VTTimestamp.Now));
             Ride(training, 5, rider);
+            Assert.Equal(20, rider.GetSamples(SampleType.Power).End);
+            training.Resume();
+            Ride(training, 10, rider);
 
-            // Points at 1..10 s hold 100 W, at 11..20 s 300 W: (9·100 + 200 + 9·300) / 19.
-            Assert.Equal(200, rider.GetAverageValue(SampleType.Power), 6);
+            // Running 1..10 s hold 100 W, 11..20 s 300 W, 21..30 s 500 W: (900 + 200 + 2700 + 400 + 4500) / 29;
+            // the one 30 s window of NP averages the same.
+            Assert.Equal(300, rider.GetAverageValue(SampleType.Power), 6);
             Assert.True(rider.GetExtremeValues(SampleType.Power, out double min, out double max));
-            Assert.Equal((100.0, 300.0), (min, max));
-            Assert.Equal(3800, rider.Work, 6);
+            Assert.Equal((100.0, 500.0), (min, max));
+            Assert.Equal(8700, rider.Work, 6);
+            Assert.Equal(1, rider.IntesityFactor, 6);
+            Assert.Equal(30 / 36.0, rider.TrainingStressScore, 6);
             Assert.True(rider.GetExtremeValues(SampleType.Speed, out _, out max) && max > 0);
             Assert.False(rider.GetExtremeValues(SampleType.HeartRate, out _, out _));
             Assert.Equal(double.NaN, rider.GetAverageValue(SampleType.Cadence));

@@ -138,6 +138,10 @@ namespace Tests
         {
             using var host = Ride("{\"unitSystem\":1}");
             host.Frames(20);
+            // 100 s paused count in no statistic
+            host.Send("pause_ride");
+            host.Frames(10, 10f);
+            host.Send("resume_ride", SceneHost.Power);
             var pager = host.Scene.pagerController;
             Assert.Equal(2, pager.PageCount);
             Assert.True(host.Controller.IsMapActive);
@@ -151,6 +155,11 @@ namespace Tests
             Assert.Equal("90", view.MaxCadence.text);
             Assert.Equal("N/A", view.AvgHeartRate.text);
             Assert.Contains("ft", host.Screen());
+            Assert.Contains(" / 0.62 mi", host.Screen());
+            host.Send("finish_ride");
+            var activity = JsonUtility.FromJson<Activity>(File.ReadAllText(ActivityPath));
+            Assert.InRange(activity.work, 1, 250 * activity.runningTime);
+            Assert.Equal((activity.work / 1000).ToString("0"), view.Energy.text);
 
             pager.GoToPage((int)Assets.Scripts.UI.TrainingPagerController.Page.Map);
             host.Frames(2);
