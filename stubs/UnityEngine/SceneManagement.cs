@@ -51,7 +51,10 @@ namespace UnityEngine.SceneManagement
                 var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(c.Name)).First(t => t != null);
                 var component = go.AddComponent(type);
                 foreach (var f in c.Value.EnumerateObject())
-                    type.GetField(f.Name).SetValue(component, f.Value.Deserialize(type.GetField(f.Name).FieldType, JsonUtility.options));
+                {
+                    var field = type.GetField(f.Name);
+                    field.SetValue(component, f.Value.Deserialize(field.FieldType, JsonUtility.options));
+                }
             }
             go.SetActive(true);
             return go;

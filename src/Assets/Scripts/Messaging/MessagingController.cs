@@ -81,11 +81,11 @@ namespace Assets.Scripts.Messaging
                 // While the route loads, close_route (whose Destroy cancels the load) and quit are taken at once;
                 // the lines before them were for the route they end.
                 if (trainingController.Initializing)
-                    waitingLines.RemoveRange(0, Math.Max(0, waitingLines.FindIndex(l => l == "close_route" || l == "quit")));
+                    waitingLines.RemoveRange(0, Math.Max(0, waitingLines.FindIndex(EndsRoute)));
 
                 // Other messages wait while the route is being loaded or closed, so they reach a complete controller.
                 while (waitingLines.Count > 0 && !trainingController.Destroying
-                    && (!trainingController.Initializing || waitingLines[0] == "close_route" || waitingLines[0] == "quit"))
+                    && (!trainingController.Initializing || EndsRoute(waitingLines[0])))
                 {
                     string line = waitingLines[0];
                     waitingLines.RemoveAt(0);
@@ -98,6 +98,11 @@ namespace Assets.Scripts.Messaging
                         break;
                 }
             }
+        }
+
+        private static bool EndsRoute(string line)
+        {
+            return line == "close_route" || line == "quit";
         }
 
         private void Handle(string name, string json)
