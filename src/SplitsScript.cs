@@ -91,10 +91,9 @@ public class SplitsScript : BaseSplitsScript
 
 			for( int c = 0; c < addedPassedResultsCount; c++ )
 			{
-				// Always index 2, because each removal shifts the next passed row into that slot.
-				// Destroy is deferred to the frame end, so childCount does not change inside this
-				// loop.
-				Destroy( this.resultsGrid.transform.GetChild( 2 ).gameObject );
+				// Destroy is deferred to the frame end, so the passed rows keep their indexes
+				// from 2 on inside this loop.
+				Destroy( this.resultsGrid.transform.GetChild( 2 + c ).gameObject );
 			}
 		}
 
@@ -132,8 +131,8 @@ public class SplitsScript : BaseSplitsScript
 		if( newResult != null )
 			newResult.ShowPosition();
 
-		// Starts at 1 to skip the top row; the main rider's row has no RiderSplitResult and is
-		// passed over by the null check.
+		// Starts at 1 to skip the top row, whose rank shows already; the main rider's row is a
+		// RiderSplitResult too (MainRiderSplitResult).
 		for( int i = 1; i < this.resultsGrid.transform.childCount; i++ )
 		{
 			var rider = this.resultsGrid.transform.GetChild( i ).GetComponent<RiderSplitResult>();

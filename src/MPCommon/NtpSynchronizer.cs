@@ -99,9 +99,10 @@ namespace MPCommon
 
         private void NtpResponseReceived(NtpPacket packet)
         {
-            // A null packet is counted as a zero offset so it still contributes toward completing
-            // the round.
-            TimeSpan offset = packet == null ? TimeSpan.Zero : packet.CorrectionOffset;
+            // A null packet is a failed request: it has no offset and does not count toward
+            // completing the round.
+            if (packet == null) { return; }
+            TimeSpan offset = packet.CorrectionOffset;
 
             lock (responses)
             {

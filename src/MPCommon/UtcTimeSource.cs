@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 
 namespace MPCommon
 {
@@ -40,10 +41,11 @@ namespace MPCommon
 
         private static void StopSynchronize(bool success)
         {
-            // Guards against reporting twice; a manual stop reports false and sets no offset.
-            if (ntpSynchronizer == null) { return; }
-            ntpSynchronizer.Stop();
-            ntpSynchronizer = null;
+            // Guards against reporting twice, also when a manual stop and the finish overlap on two
+            // threads; a manual stop reports false and sets no offset.
+            NtpSynchronizer synchronizer = Interlocked.Exchange(ref ntpSynchronizer, null);
+            if (synchronizer == null) { return; }
+            synchronizer.Stop();
 
             if (SynchronizeFinished == null) { return; }
             SynchronizeFinished(typeof(UtcTimeSource), success);

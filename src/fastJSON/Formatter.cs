@@ -5,7 +5,8 @@ namespace fastJSON
 {
     static class Formatter
     {
-        static string _indent = "   ";
+        [ThreadStatic]
+        static string _indent;
 
         public static string PrettyPrint(string input)
         {
@@ -13,7 +14,7 @@ namespace fastJSON
         }
         public static string PrettyPrint(string input, string spaces)
         {
-            // AppendIndent reads this shared field, so it is set before any output is built.
+            // AppendIndent reads this field, one per thread, so it is set before any output is built.
             _indent = spaces;
             StringBuilder output = new StringBuilder();
             int tabs = 0;
