@@ -12,7 +12,7 @@ public class FlashMessage : MonoBehaviour
 
     private float hideTime = float.MaxValue;
 
-    public void ShowFlasMessage(string text) {
+    public void ShowFlashMessage(string text) {
         messageText.text = text;
         messageText.gameObject.SetActive(true);
         hideTime = Time.time + ShowDuration;

@@ -34,7 +34,7 @@ public abstract class RealRider : Rider
     /// <summary>
     /// NP / FTP; NaN without power samples or FTP.
     /// </summary>
-    public double IntesityFactor { get { return FTP > 0 ? GetNormalizedPower() / FTP : double.NaN; } }
+    public double IntensityFactor { get { return FTP > 0 ? GetNormalizedPower() / FTP : double.NaN; } }
 
     /// <summary>
     /// seconds · NP · IF / (FTP · 3600) · 100; NaN without power samples or FTP.

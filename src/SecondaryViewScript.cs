@@ -91,7 +91,7 @@ public class SecondaryViewScript : MonoBehaviourWithLog
             case TrainingPagerController.Page.Video:
                 logger.Info("Showing video, add map to secondary view");
                 AddObjectToPager(placeholder);
-                AddOjbectToSecondaryView(mapObject);
+                AddObjectToSecondaryView(mapObject);
                 routeTrainingController.GetComponentInChildren<MapController>().SecondaryViewMode = true;
                 break;
             case TrainingPagerController.Page.Map:
@@ -108,7 +108,7 @@ public class SecondaryViewScript : MonoBehaviourWithLog
             case TrainingPagerController.Page.Statistics:
                 logger.Info("Showing statistics, add map to secondary view");
                 AddObjectToPager(placeholder);
-                AddOjbectToSecondaryView(mapObject);
+                AddObjectToSecondaryView(mapObject);
                 routeTrainingController.GetComponentInChildren<MapController>().SecondaryViewMode = true;
                 break;
         }
@@ -128,7 +128,7 @@ public class SecondaryViewScript : MonoBehaviourWithLog
         }
     }
 
-    private void AddOjbectToSecondaryView(GameObject go)
+    private void AddObjectToSecondaryView(GameObject go)
     {
         go.transform.SetParent(secondaryView.transform);
 

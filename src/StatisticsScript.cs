@@ -269,7 +269,7 @@ public class StatisticsScript : PhoneSizeScalingScript
             view.TSS.text = NotAvailable;
         }
 
-        double iF = mainRider.IntesityFactor;
+        double iF = mainRider.IntensityFactor;
         if (!double.IsNaN (iF)) {
             view.IF.text = iF.ToString ("0.00");
         } else {

@@ -31,7 +31,7 @@ public static class VTUnits
 
     // MetersPerSecond formatters (speed):
     /// <summary> Kilometers per hour formatter. </summary>
-    public static readonly UnitFormatter KilimetersPerHourFormatter = new UnitFormatter(Unit.KilometersPerHour, 1);
+    public static readonly UnitFormatter KilometersPerHourFormatter = new UnitFormatter(Unit.KilometersPerHour, 1);
     /// <summary> Miles per hour formatter. </summary>
     public static readonly UnitFormatter MilesPerHourFormatter = new UnitFormatter(Unit.MilesPerHour, 1);
 
@@ -210,7 +210,7 @@ public static class VTUnits
             case UnitSystem.Metric:
                 var kmh =
                     UnitConverter.ConvertSpeed(metersPerSecond, Unit.MetersPerSecond, Unit.KilometersPerHour);
-                return KilimetersPerHourFormatter.FormatParts(kmh);
+                return KilometersPerHourFormatter.FormatParts(kmh);
             case UnitSystem.English:
                 var mph =
                     UnitConverter.ConvertSpeed(metersPerSecond, Unit.MetersPerSecond, Unit.MilesPerHour);

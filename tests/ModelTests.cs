@@ -141,7 +141,7 @@ namespace Tests
             Assert.True(rider.GetExtremeValues(SampleType.Power, out double min, out double max));
             Assert.Equal((100.0, 500.0), (min, max));
             Assert.Equal(8700, rider.Work, 6);
-            Assert.Equal(1, rider.IntesityFactor, 6);
+            Assert.Equal(1, rider.IntensityFactor, 6);
             Assert.Equal(30 / 36.0, rider.TrainingStressScore, 6);
             Assert.True(rider.GetExtremeValues(SampleType.Speed, out _, out max) && max > 0);
             Assert.False(rider.GetExtremeValues(SampleType.HeartRate, out _, out _));
@@ -175,11 +175,11 @@ namespace Tests
                 rider.SetCurrentSample(new Sample(SampleType.Power, 200, VTTimestamp.Now));
                 Ride(training, 1, rider);
             }
-            Assert.Equal(1, rider.IntesityFactor, 6);
+            Assert.Equal(1, rider.IntensityFactor, 6);
             Assert.Equal(100, rider.TrainingStressScore, 6);
             Assert.Equal(720000, rider.Work, 3);
             rider.FTP = 0;
-            Assert.Equal(double.NaN, rider.IntesityFactor);
+            Assert.Equal(double.NaN, rider.IntensityFactor);
         }
 
         [Fact]

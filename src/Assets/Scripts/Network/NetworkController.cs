@@ -75,10 +75,10 @@ namespace Assets.Scripts.Network
                         // Deactivating this object stops Update, so no further connection attempts
                         // are made with an unsupported version.
                         gameObject.SetActive(false);
-                        uIContainer.flashMessage.ShowFlasMessage("This version is NOT supported in online mode, please update app.");
+                        uIContainer.flashMessage.ShowFlashMessage("This version is NOT supported in online mode, please update app.");
                         break;
                     case ClientState.ServerRefusedRiderAlreadyConnected:
-                        uIContainer.flashMessage.ShowFlasMessage("Online mode failed - User on this device is already connected on another device !");
+                        uIContainer.flashMessage.ShowFlashMessage("Online mode failed - User on this device is already connected on another device !");
                         break;
                 }
             }
@@ -270,7 +270,7 @@ namespace Assets.Scripts.Network
             //nothing done for base implementation
         }
 
-        protected virtual void UpdateNetRidetWithData(RouteNetRider netRider, RiderRuntimeData data)
+        protected virtual void UpdateNetRiderWithData(RouteNetRider netRider, RiderRuntimeData data)
         {
             netRider.UpdateWithNetworkData(data);
         }
@@ -289,7 +289,7 @@ namespace Assets.Scripts.Network
                 }
                 else
                 {
-                    UpdateNetRidetWithData(netRider, data);
+                    UpdateNetRiderWithData(netRider, data);
                 }
             }
             else
@@ -305,7 +305,7 @@ namespace Assets.Scripts.Network
                     if (this.riderInfos.ContainsKey(data.Id))
                     {
                         var rider = this.riderInfos[data.Id];
-                        UpdateNetRidetWithData(rider, data);
+                        UpdateNetRiderWithData(rider, data);
                         // The cached rider is filled with data before being added, so it never
                         // appears without a position.
                         trainingController.AddNetRider(rider);
