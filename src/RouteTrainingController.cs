@@ -77,7 +77,7 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
     private Dictionary<int, VirtualRider> virtualRiders = new Dictionary<int, VirtualRider>();
     private Dictionary<int, RouteRiderController> virtualRiderControllers = new Dictionary<int, RouteRiderController>();
 
-    public float RealityLevel { get; set; } = PausePowerResistance;
+    public float RealityLevel { get; set; } = 100f;
 
     public Route Route { get { return route; } }
 
@@ -286,7 +286,7 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
         yield return null;
         route.LoadRouteData(routeData);
 
-        RealityLevel = PausePowerResistance;
+        RealityLevel = 100f;
         lastPlaybackSpeedChange = DateTime.MinValue;
         lastTargetGhostPowerUpdate = DateTime.MinValue;
         lastGhostPowerUpdate = DateTime.MinValue;
@@ -302,7 +302,7 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
             yield return null;
 
             DateTime startTime = DateTime.UtcNow;
-            bool timeouted = false;
+            bool timedOut = false;
 
             Mp4Reader.VideoInfoReader reader = new Mp4Reader.VideoInfoReader(videoUrl);
             Task<RouteVideoInfo> task = reader.ReadVideoInfo();
@@ -310,7 +310,7 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
                 // Metadata reading is given 10 s; after that the code continues as if it had
                 // failed.
                 if (DateTime.UtcNow.Subtract(startTime).TotalSeconds > 10) {
-                    timeouted = true;
+                    timedOut = true;
                     break;
                 }
                 if (Canceling) {
@@ -328,7 +328,7 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
                 videoInterpolator.displacement = videoInfo.di;
                 StartCoroutine(InitializeAfterVideoInfoLoaded());
             } else {
-                var errorString = timeouted ? "timeout" : error != null ? error.Message : string.Empty;
+                var errorString = timedOut ? "timeout" : error != null ? error.Message : string.Empty;
                 logger.Debug($"Video metadata loading failed: {errorString}");
                 if (VideoSource == VideoSource.Stream) {
                     // so we can continue without video metadata but without optical flow, start playground using AVPro player
@@ -663,9 +663,8 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
     }
 
     private void UpdateVideo() {
-        // Keeps the video quad just beyond the near clip plane. The 0.1 offset happens to reuse
-        // MinVideoPlaybackChangeInterval's value.
-        videoInterpolator.transform.localPosition = new Vector3(0, 0, Camera.main.nearClipPlane + MinVideoPlaybackChangeInterval);
+        // Keeps the video quad just beyond the near clip plane.
+        videoInterpolator.transform.localPosition = new Vector3(0, 0, Camera.main.nearClipPlane + 0.1f);
         if (!videoInterpolator.Initialized)
             return;
 
@@ -842,8 +841,8 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
                 RouteRiderController overlapController = controllersInCameraView[j];
                 float overlap = controller.GetCollisionParameter(overlapController);
                 if (overlap > 0) {
-                    float newLane2 = overlapController.Lane + overlap;
-                    newLane = Mathf.Max(newLane2, newLane);
+                    float overlapLane = overlapController.Lane + overlap;
+                    newLane = Mathf.Max(overlapLane, newLane);
                 }
             }
 
@@ -919,9 +918,9 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
                     Vector3 cameraPos = Camera.main.transform.position;
                     Vector3 forward = controllerTextPos - cameraPos;
                     Ray ray = new Ray(cameraPos, forward);
-                    const float raysMaxDistnace = 500 + 1;
-                    float dist = raysMaxDistnace * route.scale;
-                    if (Physics.Raycast(ray, out RaycastHit hit, dist, (int)controller.titleLayerMask)) {
+                    const float raysMaxDistance = 500 + 1;
+                    float dist = raysMaxDistance * route.scale;
+                    if (Physics.Raycast(ray, out RaycastHit hit, dist, controller.titleLayerMask)) {
                         showTitle = hit.transform == controller.nameGameObject.transform;
                     }
                 }
@@ -985,10 +984,10 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
             float vps = videoSpeed != 0 ? rider.Speed / videoSpeed : 0f; // video playback speed
             float vFrame = route.GetFrameForDistance(cameraDistance);
             float frameDiff = vFrame - CameraFrame;
-            float frameCorection = frameDiff / 2;
+            float frameCorrection = frameDiff / 2;
             // Half of the frame gap is added, converted to seconds of video. For example, a
             // 30-frame lag at 30 fps adds 0.5.
-            vps += frameCorection / route.VideoFps;
+            vps += frameCorrection / route.VideoFps;
             float maxPlaybackSpeed = MaxPlaybackSpeed;
             // The cap rises with graphics quality: 1.25 at level 0, 1.75 at level 1, and 2.25 at
             // level 2.
@@ -1180,12 +1179,12 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
     public Dictionary<int, VirtualRider> VirtualRiders { get { return virtualRiders; } }
 
     public override List<int> GetAllRidersIds() {
-        List<int> records = new List<int>();
-        records.AddRange(RealRiders.Keys);
-        records.AddRange(NetRiders.Keys);
-        records.AddRange(VirtualRiders.Keys);
-        records.AddRange(GhostRiders.Keys);
-        return records;
+        List<int> ids = new List<int>();
+        ids.AddRange(RealRiders.Keys);
+        ids.AddRange(NetRiders.Keys);
+        ids.AddRange(VirtualRiders.Keys);
+        ids.AddRange(GhostRiders.Keys);
+        return ids;
     }
 
     public List<IRouteRider> GetAllRouteRiders(bool addGhosts = false) {
@@ -1213,22 +1212,22 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
     }
 
     private Dictionary<int, RouteRiderController> GetAllRiderControllers() {
-        Dictionary<int, RouteRiderController> records = new Dictionary<int, RouteRiderController>();
+        Dictionary<int, RouteRiderController> controllers = new Dictionary<int, RouteRiderController>();
         foreach (var c in realRiderControllers.Values) {
             // Controllers are keyed by rider ID; the IDs come from GenerateRiderId, and duplicates
             // across groups would throw here.
-            records.Add(c.Rider.ID, c);
+            controllers.Add(c.Rider.ID, c);
         }
         foreach (var c in netRiderControllers.Values) {
-            records.Add(c.Rider.ID, c);
+            controllers.Add(c.Rider.ID, c);
         }
         foreach (var c in virtualRiderControllers.Values) {
-            records.Add(c.Rider.ID, c);
+            controllers.Add(c.Rider.ID, c);
         }
         foreach (var c in ghostRiderControllers.Values) {
-            records.Add(c.Rider.ID, c);
+            controllers.Add(c.Rider.ID, c);
         }
-        return records;
+        return controllers;
     }
 
     private GhostRider AddGhostRider() {
@@ -1289,13 +1288,12 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
             RemoveGhostRiders();
             return;
         }
-        // PausePowerResistance (100) is reused here as a distance in metres: ghosts are dropped
-        // within 100 m of the route end and only appear after the first 100 m.
-        if (MainRider.RouteDistance + PausePowerResistance > route.Length) {
+        // Ghosts are dropped within 100 m of the route end and only appear after the first 100 m.
+        if (MainRider.RouteDistance + 100f > route.Length) {
             RemoveGhostRiders();
             return;
         }
-        if (MainRider.RouteDistance < PausePowerResistance) {
+        if (MainRider.RouteDistance < 100f) {
             return;
         }
         
@@ -1317,25 +1315,25 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
             targetGhostPower1 = power;
             targetGhostPower2 = power;
         } else {
-            List<GhostRider> records = new List<GhostRider>(GhostRiders.Values);
-            records.Sort((g1, g2) => { return g2.RouteDistance.CompareTo(g1.RouteDistance); });
-            GhostRider rider1 = records[0];
+            List<GhostRider> ghosts = new List<GhostRider>(GhostRiders.Values);
+            ghosts.Sort((g1, g2) => { return g2.RouteDistance.CompareTo(g1.RouteDistance); });
+            GhostRider rider1 = ghosts[0];
             // Once created, ghosts are always added and removed as a pair, so after sorting by
             // distance (leading first) index 1 exists.
-            GhostRider rider2 = records[1];
+            GhostRider rider2 = ghosts[1];
             int sign = 0;
             // When the rider passes the leading ghost, the trailing ghost leapfrogs 100 m ahead of
             // it. The local names are then swapped so that rider1 is the ghost now in front.
             if (MainRider.RouteDistance > rider1.RouteDistance) {
                 sign = 1;
-                rider2.RouteDistance = rider1.RouteDistance + PausePowerResistance;
+                rider2.RouteDistance = rider1.RouteDistance + 100f;
                 GhostRider tmp = rider1;
                 rider1 = rider2;
                 rider2 = tmp;
             }
             else if (MainRider.RouteDistance < rider2.RouteDistance) {
                 sign = -1;
-                rider1.RouteDistance = rider2.RouteDistance - PausePowerResistance;
+                rider1.RouteDistance = rider2.RouteDistance - 100f;
                 GhostRider tmp = rider1;
                 rider1 = rider2;
                 rider2 = tmp;
@@ -1405,7 +1403,7 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
                 // example, 6% at 50 gives 3%. Downhill slopes are sent unchanged. In race mode the
                 // true slope is always sent.
                 if (slope > 0)
-                    slope *= (float)RealityLevel * 0.01f;
+                    slope *= RealityLevel * 0.01f;
                 rider.RealityLevel = RealityLevel;
             }
             var data = new SetSlopeData { ID = rider.UserID, slope = slope };
@@ -1421,16 +1419,16 @@ public class RouteTrainingController : BaseTrainingController<RouteRealRider>
     }
 
     private Color GetNextRiderColor() {
-        int[] l = new int[VTColor.RiderColors.Length];
-        Array.Clear(l, 0, l.Length);
+        int[] ridersPerColor = new int[VTColor.RiderColors.Length];
+        Array.Clear(ridersPerColor, 0, ridersPerColor.Length);
         foreach (var rider in GetAllRiders().Values) {
             int idx = Array.IndexOf(VTColor.RiderColors, rider.Color);
-            if (idx != -1) l[idx] += 1;
+            if (idx != -1) ridersPerColor[idx] += 1;
         }
         // Picks the first colour used by the fewest current riders, including ghosts, so colours
         // repeat only after every colour is taken.
-        int min = l.Min();
-        int next = Array.IndexOf(l, min);
+        int min = ridersPerColor.Min();
+        int next = Array.IndexOf(ridersPerColor, min);
         return VTColor.RiderColors[next];
     }
 
