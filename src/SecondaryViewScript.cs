@@ -144,18 +144,18 @@ public class SecondaryViewScript : MonoBehaviourWithLog
     {
         var placeholder = GetPlaceholder();
 
-        var map = go.GetComponent<RectTransform>();
+        var rect = go.GetComponent<RectTransform>();
 
         // Copies layout from the placeholder if present, otherwise from the map itself, so the
         // object takes the slot it replaces.
-        SetValues(map, placeholder == null ? mapObject.GetComponent<RectTransform>() : placeholder.GetComponent<RectTransform>());
+        SetValues(rect, placeholder == null ? mapObject.GetComponent<RectTransform>() : placeholder.GetComponent<RectTransform>());
 
         // Pages live under the pager's first child.
         var holder = trainingPager.pager.transform.GetChild(0).transform;
 
-        map.transform.SetParent(holder);
+        rect.transform.SetParent(holder);
         // Keeps page order by taking the sibling index of the slot being replaced.
-        map.transform.SetSiblingIndex(placeholder == null ? mapObject.transform.GetSiblingIndex() : placeholder.transform.GetSiblingIndex());
+        rect.transform.SetSiblingIndex(placeholder == null ? mapObject.transform.GetSiblingIndex() : placeholder.transform.GetSiblingIndex());
     }
 
     private void SetValues(RectTransform rt, RectTransform valuesSource)

@@ -32,17 +32,17 @@ public class SplitsScript : BaseSplitsScript
 		if( best == null || rider == null )
 			return;
 
-		var leaderResult = GameObject.Instantiate( this.resultPrefab, this.resultsGrid.transform ) as GameObject;
-		var lrs = leaderResult.GetComponent<RiderSplitResult>();
-		lrs.Leader = true;
-		lrs.SetResult( best, this.trainingController.GetAllRouteRiders( false ).ToArray() );
+		var leaderResult = GameObject.Instantiate( this.resultPrefab, this.resultsGrid.transform );
+		var leaderSplitResult = leaderResult.GetComponent<RiderSplitResult>();
+		leaderSplitResult.Leader = true;
+		leaderSplitResult.SetResult( best, this.trainingController.GetAllRouteRiders( false ).ToArray() );
 
-		var newResult = GameObject.Instantiate( this.mainRiderPrefab, this.resultsGrid.transform ) as GameObject;
-		var msr = newResult.GetComponent<MainRiderSplitResult>();
-		msr.Init( rider.Name, rider.Color, rider.ID );
+		var mainRiderResult = GameObject.Instantiate( this.mainRiderPrefab, this.resultsGrid.transform );
+		var mainRiderSplitResult = mainRiderResult.GetComponent<MainRiderSplitResult>();
+		mainRiderSplitResult.Init( rider.Name, rider.Color, rider.ID );
 		this.lastPosition = SplitPositionHelper.GetSplitRank( rider.Training.TotalTime, this.allSplitResults, false );
 		if( rider.Training.TotalTime < best.time )
-			newResult.transform.SetAsFirstSibling();
+			mainRiderResult.transform.SetAsFirstSibling();
 
 		// Skips the leader, who already has a row. Keeps only times still ahead of the running
 		// time, since results already beaten never need a row.
@@ -59,9 +59,9 @@ public class SplitsScript : BaseSplitsScript
 
 		// Shows the gap to the leader; a negative value means the main rider is ahead of the
 		// leader's split time.
-		var newResult = this.resultsGrid.GetComponentInChildren<MainRiderSplitResult>();
+		var mainRiderResult = this.resultsGrid.GetComponentInChildren<MainRiderSplitResult>();
 		int position = SplitPositionHelper.GetSplitRank( rider.Training.RunningTime, this.allSplitResults, false );
-		newResult.UpdateTime( rider.Training.RunningTime - best.time, position );
+		mainRiderResult.UpdateTime( rider.Training.RunningTime - best.time, position );
 
 		var addedPassedResultsCount = 0;
 
@@ -110,11 +110,11 @@ public class SplitsScript : BaseSplitsScript
 
 		foreach( var result in resultsToCreate )
 		{
-			var result2 = GameObject.Instantiate( this.resultPrefab, this.resultsGrid.transform ) as GameObject;
-			var rs = result2.GetComponent<RiderSplitResult>();
-			rs.Leader = false;
-			rs.LeaderTime = leader.time;
-			rs.SetResult( result, this.trainingController.GetAllRouteRiders( false ).ToArray() );
+			var resultObject = GameObject.Instantiate( this.resultPrefab, this.resultsGrid.transform );
+			var splitResult = resultObject.GetComponent<RiderSplitResult>();
+			splitResult.Leader = false;
+			splitResult.LeaderTime = leader.time;
+			splitResult.SetResult( result, this.trainingController.GetAllRouteRiders( false ).ToArray() );
 			this.createdResults++;
 		}
 
@@ -127,17 +127,17 @@ public class SplitsScript : BaseSplitsScript
 		if( resultsUpdated )
 			return;
 
-		var newResult = this.resultsGrid.GetComponentInChildren<MainRiderSplitResult>();
-		if( newResult != null )
-			newResult.ShowPosition();
+		var mainRiderResult = this.resultsGrid.GetComponentInChildren<MainRiderSplitResult>();
+		if( mainRiderResult != null )
+			mainRiderResult.ShowPosition();
 
 		// Starts at 1 to skip the top row, whose rank shows already; the main rider's row is a
 		// RiderSplitResult too (MainRiderSplitResult).
 		for( int i = 1; i < this.resultsGrid.transform.childCount; i++ )
 		{
-			var rider = this.resultsGrid.transform.GetChild( i ).GetComponent<RiderSplitResult>();
-			if( rider != null )
-				rider.UpdatePosition();
+			var splitResult = this.resultsGrid.transform.GetChild( i ).GetComponent<RiderSplitResult>();
+			if( splitResult != null )
+				splitResult.UpdatePosition();
 		}
 
 		this.resultsUpdated = true;

@@ -92,7 +92,7 @@ public struct StatisticsView
 /// </summary>
 public class StatisticsScript : PhoneSizeScalingScript
 {
-    private static readonly Vector3 PhoneSizeScale = new Vector3( 0.7f, 0.7f, 1f );
+    private static readonly Vector3 PhoneSizeScale = new Vector3( PhoneSizeScaleValue, PhoneSizeScaleValue, 1f );
     private const float PhoneSizeScaleValue = 0.7f;
     public StatisticsView view;
     private RouteTrainingController trainingController;
@@ -269,9 +269,9 @@ public class StatisticsScript : PhoneSizeScalingScript
             view.TSS.text = NotAvailable;
         }
 
-        double iF = mainRider.IntensityFactor;
-        if (!double.IsNaN (iF)) {
-            view.IF.text = iF.ToString ("0.00");
+        double intensityFactor = mainRider.IntensityFactor;
+        if (!double.IsNaN (intensityFactor)) {
+            view.IF.text = intensityFactor.ToString ("0.00");
         } else {
             view.IF.text = NotAvailable;
         }

@@ -29,7 +29,7 @@ namespace MPCommon
         private volatile bool stop;
 
         private readonly List<TimeSpan> responses = new List<TimeSpan>(CompleteRequests);
-        private readonly ManualResetEventSlim mevent = new ManualResetEventSlim();
+        private readonly ManualResetEventSlim roundCompleted = new ManualResetEventSlim();
 
         private static readonly TimeSpan NtpTimeout = TimeSpan.FromSeconds(2);
         private static readonly TimeSpan DnsResolveRetryTimeout = TimeSpan.FromSeconds(1);
@@ -72,9 +72,9 @@ namespace MPCommon
                 request = NtpRequest.Create(serverAddress, NtpResponseReceived);
                 // Reset before sending so a Set from the previous round cannot end this wait
                 // immediately.
-                mevent.Reset();
+                roundCompleted.Reset();
                 for (int i = 0; i < SendRequests; ++i) { request.Send(); }
-                mevent.Wait(NtpTimeout);
+                roundCompleted.Wait(NtpTimeout);
                 request.Close();
                 TimeSpan offset;
                 // No responses within the timeout means another full round, re-resolving the
@@ -108,7 +108,7 @@ namespace MPCommon
             {
                 responses.Add(offset);
                 if (responses.Count < CompleteRequests) { return; }
-                mevent.Set();
+                roundCompleted.Set();
             }
         }
 

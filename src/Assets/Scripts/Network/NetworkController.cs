@@ -19,11 +19,11 @@ namespace Assets.Scripts.Network
 
         protected Client client;
         private ClientState lastClientState;
+        private DateTime lastDisconnectCheck = DateTime.UtcNow;
         /// <summary>
         /// Runtime data from riders in riderInfos is cached until their first runtime message moves
         /// them into the training controller.
         /// </summary>
-        private DateTime lastDisconnectCheck = DateTime.UtcNow;
         protected Dictionary<int, RouteNetRider> riderInfos = new Dictionary<int, RouteNetRider>();
         protected DateTime infosUpdated = DateTime.MinValue;
 
@@ -182,7 +182,7 @@ namespace Assets.Scripts.Network
                     Username = r.Name,
                     Id = r.UserID,
                     IsRace = trainingController.RaceMode,
-                    Gender = (int)r.Sex == 0 ? RiderGender.Male : RiderGender.Female,
+                    Gender = r.Sex == Sex.Male ? RiderGender.Male : RiderGender.Female,
                     Color = GetMPColor(r.Color),
                     AvatarUrl = r.AvatarURL,
                     Ftp = r.FTP,
